@@ -1,0 +1,8 @@
+namespace Zaldatec.Catalog
+{
+    public enum AuthenticationMethod
+    {
+        Integrated = 0,
+        UserNamePassword = 1
+    }
+}

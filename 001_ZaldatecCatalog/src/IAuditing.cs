@@ -1,0 +1,9 @@
+namespace Zaldatec.Catalog
+{
+    public interface IAuditing
+    {
+        void Write(string Message);
+        void WriteLine(string Message);
+        void IncrementErrors();
+    }
+}

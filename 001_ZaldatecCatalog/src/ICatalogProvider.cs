@@ -1,0 +1,7 @@
+namespace Zaldatec.Catalog
+{
+    public interface ICatalogProvider
+    {
+        vCards GetAllCatalogItems();
+    }
+}

@@ -1,0 +1,7 @@
+namespace Zaldatec.Catalog.SyncService
+{
+    public interface IConverter<TSourceType, TTargetType>
+    {
+        TTargetType Convert(TSourceType source);
+    }
+}

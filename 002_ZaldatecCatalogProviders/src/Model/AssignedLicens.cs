@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace Zaldatec.Catalog.Providers.Model
+{
+    public class AssignedLicens
+    {
+        public List<string> DisabledPlans { get; set; }
+
+        public string SkuId { get; set; }
+    }
+}

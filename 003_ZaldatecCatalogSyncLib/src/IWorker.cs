@@ -1,0 +1,9 @@
+namespace Zaldatec.Catalog.SyncLib
+{
+    public interface IWorker
+    {
+        bool start();
+
+        bool stop();
+    }
+}

@@ -1,0 +1,7 @@
+namespace Zaldatec.Catalog.SyncService.SyncWorkers
+{
+    public interface ISyncWorkerFactory
+    {
+        ISyncWorker Create();
+    }
+}

@@ -1,0 +1,31 @@
+namespace JalriZo.iCalendar.Properties {
+    using System;
+    using System.Text;
+
+    public sealed class UniqueIdentifier : Property {
+        string _value = string.Empty;
+
+        public UniqueIdentifier (ParameterCollection parameters, string parameterValue)
+            : base (Property.UniqueIdentifier, parameters) {
+                _value = parameterValue;
+        }  
+
+        public override string Value {
+            get { return _value; }
+        }
+
+        public override string ToRDF() {
+            StringBuilder sb = new StringBuilder();
+            sb.Append (string.Format ("<{0}>", Name.ToLower()));
+            if (this.Parameters != null) {
+                sb.Append (this.Parameters.ToRDF());
+            }
+            sb.Append (Value);
+            sb.Append (string.Format ("</{0}>\n", Name.ToLower()));
+            return sb.ToString();
+        }
+
+        public override void ToBindable() {
+        }
+    }
+}
