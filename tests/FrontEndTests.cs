@@ -23,6 +23,10 @@ namespace Zaldatec.Catalog.Tests
             using (var main = new Main(profiles))
             {
                 main.Show();
+                string config = File.ReadAllText(Path.Combine(dir, "profiles.config"));
+                Find<ComboBox>(main, "cbProfiles").Text = "Default";
+                Find<Button>(main, "btnNewProfile").PerformClick();
+                Assert.Equal(config, File.ReadAllText(Path.Combine(dir, "profiles.config")));
                 Find<ComboBox>(main, "cbProfiles").Text = "Sales";
                 Find<Button>(main, "btnNewProfile").PerformClick();
                 Find<ComboBox>(main, "cbProvider").SelectedItem = Provider.Exchange2007;

@@ -75,11 +75,11 @@ namespace Zaldatec.Catalog.Tests
                 profile.SetValue("ProviderGroupwise", "CSVMode", csvMode);
                 profile.SetValue("ProviderGroupwise", "CSVFilename", Path.Combine(StandIn.Root, "stubs", "Groupwise", "addressbook.csv"));
                 profile.SetValue("ProviderGroupwise", "TransferChanges", true);
-                profile.SetValue("ProviderExchange", "ContactFieldsMapping", "UniqueIdentifier;FormattedName;Email");
+                profile.SetValue("ProviderExchange", "ContactFieldsMapping", "UniqueIdentifier;FormattedName;Email;Title");
             }, store =>
             {
                 string alice = "B3F1A2C4-5D6E-4F70-8A91-0B2C3D4E5F01", carol = csvMode ? "GW-carol" : "B3F1A2C4-5D6E-4F70-8A91-0B2C3D4E5F02";
-                Assert.Equal(new[] { alice + " Alice Smith alice@zaldatec.test", carol + " Carol M Jensen carol@zaldatec.test" },
+                Assert.Equal(new[] { alice + " Alice Smith alice@zaldatec.test " + (csvMode ? "" : "Sales Manager"), carol + " Carol M Jensen carol@zaldatec.test " },
                     StandIn.Stored(store, "contacts.json", a => a.Count == 2).Select(c => string.Join(" ", c)).OrderBy(c => c));
                 Assert.Equal(new[] { alice + "  True", alice + " Project kickoff False", carol + " Customer visit False" },
                     StandIn.Stored(store, "calendars.json", a => a.Count == 3).Select(i => $"{i["ExternalContactId"]} {i["Subject"]} {i["IsPrivate"]}").OrderBy(i => i));

@@ -100,6 +100,7 @@ namespace Zaldatec.Catalog.SyncLib
                 ["Email"] = vc.Emails.Select(e => e.EmailAddress).FirstOrDefault(),
                 ["Telephone"] = vc.Telephones.Select(t => t.TelephoneNumber).FirstOrDefault(t => !String.IsNullOrEmpty(t)),
                 ["JobTitle"] = vc.JobTitle,
+                ["Title"] = vc.Title,
                 ["OrganizationalUnit"] = vc.OrganizationalUnit,
                 ["Organization"] = vc.Organization
             };

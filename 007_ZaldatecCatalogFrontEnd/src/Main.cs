@@ -77,7 +77,7 @@ namespace Zaldatec.Catalog.FrontEnd
         private void btnNewProfile_Click(object sender, EventArgs e)
         {
             string profileName = cbProfiles.Text.Trim();
-            if (profileName == "")
+            if (profileName == "" || cbProfiles.Items.Contains(profileName))
             {
                 return;
             }
