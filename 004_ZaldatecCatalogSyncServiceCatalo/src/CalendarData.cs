@@ -149,14 +149,14 @@ namespace Zaldatec.Catalog.SyncService.CatalogConnectors.RestApi
 		{
 			this.ContactId = values["ContactId"].ToString();
 			this.CalendarId = values["CalendarId"].ToString();
-			this.Subject = values["Subject"].ToString();
-			this.Description = values["Description"].ToString();
+			this.Subject = values["Subject"]?.ToString();
+			this.Description = values["Description"]?.ToString();
 			this.BeginTime = this.ParseDateTime(values["From"].ToString());
 			this.EndTime = this.ParseDateTime(values["To"].ToString());
 			this.IsPrivate = bool.Parse(values["IsPrivate"].ToString());
 			this.IsAvailable = bool.Parse(values["IsAvailable"].ToString());
 			this.Priority = int.Parse(values["Priority"].ToString());
-			this.Location = values["Location"].ToString();
+			this.Location = values["Location"]?.ToString();
 			this.LastModified = this.ParseDateTime(values["LastModified"].ToString());
 		}
 

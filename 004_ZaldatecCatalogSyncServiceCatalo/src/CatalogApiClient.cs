@@ -50,6 +50,10 @@ namespace Zaldatec.Catalog.SyncService.CatalogConnectors.RestApi
 
 			var response = client.Execute(request);
 			this.ValidateResponse(response);
+			if (!response.IsSuccessful)
+			{
+				throw new RestApiConnectorException("renewing the access token failed: " + response.Content);
+			}
 
 			return JsonConvert.DeserializeObject<string>(response.Content);
 		}
@@ -285,7 +289,7 @@ namespace Zaldatec.Catalog.SyncService.CatalogConnectors.RestApi
 
 		private static void AttachFile(RestSharp.IRestRequest request, string name, string data)
 		{
-			var bytes = Encoding.Default.GetBytes(data);
+			var bytes = Encoding.UTF8.GetBytes(data);
 			request.AddFile(name, bytes, name);
 		}
 

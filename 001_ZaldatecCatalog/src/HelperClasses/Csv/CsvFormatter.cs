@@ -33,11 +33,11 @@ namespace Zaldatec.Catalog.HelperClasses.Csv
             StringBuilder batch = new StringBuilder();
             int batchRows = 0;
             int batchBytes = 0;
-            int newLineBytes = Encoding.Default.GetByteCount(Environment.NewLine);
+            int newLineBytes = Encoding.UTF8.GetByteCount(Environment.NewLine);
             foreach (Dictionary<string, object> values in data)
             {
                 string row = FormatRow(GetRowValues(values, fields), delimiterValue, quotationValue);
-                int rowBytes = Encoding.Default.GetByteCount(row);
+                int rowBytes = Encoding.UTF8.GetByteCount(row);
                 if (batchRows > 0 && batchBytes + newLineBytes + rowBytes > byteSize)
                 {
                     yield return batch.ToString();
