@@ -33,7 +33,7 @@ namespace Zaldatec.Catalog.SyncService.SyncWorkers.CatalogConnectors
         {
             settings.Load();
             var exchangeSettings = settings.LoadExchangeSettings();
-            logger.LogDebug("External Contact ID field: " + exchangeSettings.ExternalContactIdAdField + ";");
+            logger?.LogDebug("External Contact ID field: " + exchangeSettings.ExternalContactIdAdField + ";");
             if (string.IsNullOrEmpty(exchangeSettings.ExternalContactIdAdField)) throw new CatalogConnectorSyncException("Missing required AD mapping for External Contact ID field");
 
             var restApiConnectorSettings = new RestApiConnectorSettings

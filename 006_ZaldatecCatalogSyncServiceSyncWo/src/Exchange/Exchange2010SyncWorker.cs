@@ -179,8 +179,10 @@ namespace Zaldatec.Catalog.SyncService.SyncWorkers.Exchange
                         CheckStopSync();
                         SendCalendarChanges(subscription.Contact, changes);
                     }
-                    catch (SyncException)
+                    catch (SyncException e)
                     {
+                        logger.LogError(e.Message);
+                        logger.LogDebug(e.ToString());
                     }
                 });
         }
