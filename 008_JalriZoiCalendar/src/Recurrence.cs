@@ -51,6 +51,8 @@ namespace JalriZo.iCalendar
             {
                 string part = recurrenceParts[i];
                 string[] rPartValues = part.Split('=');
+                if (rPartValues.Length < 2)
+                    continue;
                 string rPart = rPartValues[0];
                 string values = rPartValues[1];
                 
@@ -61,7 +63,7 @@ namespace JalriZo.iCalendar
                     string value = values;
                     try
                     {
-                        this._dateUntil = Convert.ToDateTime(value);
+                        this._dateUntil = DateTimeFormat.Parse(value);
                     }
                     catch
                     {
@@ -297,7 +299,7 @@ namespace JalriZo.iCalendar
         {
             get
             {
-                return _intervalValue;
+                return _intervalValue < 0 ? 1 : _intervalValue;
             }
         }
 		
@@ -492,7 +494,7 @@ namespace JalriZo.iCalendar
         {
             DateTimeFormatInfo dateInfo=CultureInfo.CurrentUICulture.DateTimeFormat;
             DateTimeCollection dates = new DateTimeCollection();
-            int monthNumber = 0;
+            int monthNumber = startDate.Month;
             int hours = 0;
             int minutes = 0;
             DateTime dtDay;
@@ -506,13 +508,15 @@ namespace JalriZo.iCalendar
 
                 if (recurrence.ByHours != null)
                     hours = Convert.ToInt32(recurrence.ByHours[0]);
-                else if (recurrence.ByMinutes != null)
+                if (recurrence.ByMinutes != null)
                     minutes = Convert.ToInt32(recurrence.ByMinutes[0]);
 
                 if (recurrence.ByDays != null)
                     dayPosition = recurrence.ByDays.ToString();
                 else if (recurrence.ByMonthDays != null)
                     monthDay = recurrence.ByMonthDays.ToString();
+                else
+                    monthDay = startDate.Day.ToString();
 
                 if (recurrence.ByMonths != null)
                     monthNumber = Convert.ToInt32(recurrence.ByMonths.ToString());
@@ -526,10 +530,10 @@ namespace JalriZo.iCalendar
                         else
                             dtDay = GetDayInMonthByPosition(startDate.Year, monthNumber, monthDay);
                         
-                        if (dtDay != DateTime.MinValue && DateTime.Compare(dtDay, startDate) >= 0)
+                        if (dtDay != DateTime.MinValue && DateTime.Compare(dtDay, startDate.Date) >= 0)
                             dates.Add(new DateTime(dtDay.Year, dtDay.Month, dtDay.Day, hours, minutes, 0));
                         
-                        startDate = new DateTime(dtDay.Year + recurrence.Interval, monthNumber, 1);
+                        startDate = new DateTime(startDate.Year + recurrence.Interval, monthNumber, 1);
                     }
                 }
                 else if (recurrence.DateUntil != DateTime.MinValue)
@@ -541,10 +545,10 @@ namespace JalriZo.iCalendar
                         else
                             dtDay = GetDayInMonthByPosition(startDate.Year, monthNumber, monthDay);
 
-                        if (dtDay != DateTime.MinValue && DateTime.Compare(dtDay, startDate) >= 0)
+                        if (dtDay != DateTime.MinValue && DateTime.Compare(dtDay, startDate.Date) >= 0 && DateTime.Compare(dtDay, recurrence.DateUntil) < 0)
                             dates.Add(new DateTime(dtDay.Year, dtDay.Month, dtDay.Day, hours, minutes, 0));
 
-                        startDate = new DateTime(dtDay.Year + recurrence.Interval, monthNumber, 1);
+                        startDate = new DateTime(startDate.Year + recurrence.Interval, monthNumber, 1);
                     }
                 }
                 else
@@ -556,15 +560,16 @@ namespace JalriZo.iCalendar
                         else
                             dtDay = GetDayInMonthByPosition(startDate.Year, monthNumber, monthDay);
 
-                        if (dtDay != DateTime.MinValue && DateTime.Compare(dtDay, startDate) >= 0)
+                        if (dtDay != DateTime.MinValue && DateTime.Compare(dtDay, startDate.Date) >= 0)
                             dates.Add(new DateTime(dtDay.Year, dtDay.Month, dtDay.Day, hours, minutes, 0));
 
-                        startDate = new DateTime(dtDay.Year + recurrence.Interval, monthNumber, 1);
+                        startDate = new DateTime(startDate.Year + recurrence.Interval, monthNumber, 1);
                     }
                 }
             }
             catch
             {
+                throw;
             }
             return dates;
         }
@@ -586,13 +591,15 @@ namespace JalriZo.iCalendar
 
                 if (recurrence.ByHours != null)
                     hours = Convert.ToInt32(recurrence.ByHours[0]);
-                else if (recurrence.ByMinutes != null)
+                if (recurrence.ByMinutes != null)
                     minutes = Convert.ToInt32(recurrence.ByMinutes[0]);
 
                 if (recurrence.ByDays != null)
                     dayPosition = recurrence.ByDays.ToString();
                 else if (recurrence.ByMonthDays != null)
                     monthDay = recurrence.ByMonthDays.ToString();
+                else
+                    monthDay = startDate.Day.ToString();
 
                 if (recurrence.Count > 0)
                 {
@@ -606,7 +613,7 @@ namespace JalriZo.iCalendar
                         if (dtDay != DateTime.MinValue)
                             dates.Add(new DateTime(dtDay.Year, dtDay.Month, dtDay.Day, hours, minutes, 0));
 
-                        startDate = new DateTime(dtDay.Year, dtDay.Month + recurrence.Interval, 1);
+                        startDate = startDate.AddMonths(recurrence.Interval);
                     }
                 }
                 else if (recurrence.DateUntil != DateTime.MinValue)
@@ -618,7 +625,7 @@ namespace JalriZo.iCalendar
                         else
                             dtDay = GetDayInMonthByPosition(startDate.Year, startDate.Month, monthDay);
 
-                        if (dtDay != DateTime.MinValue)
+                        if (dtDay != DateTime.MinValue && DateTime.Compare(dtDay, recurrence.DateUntil) < 0)
                             dates.Add(new DateTime(dtDay.Year, dtDay.Month, dtDay.Day, hours, minutes, 0));
 
                         startDate = startDate.AddMonths(recurrence.Interval);
@@ -636,23 +643,25 @@ namespace JalriZo.iCalendar
                         if (dtDay != DateTime.MinValue)
                             dates.Add(new DateTime(dtDay.Year, dtDay.Month, dtDay.Day, hours, minutes, 0));
 
-                        startDate = new DateTime(dtDay.Year, dtDay.Month + recurrence.Interval, 1);
+                        startDate = startDate.AddMonths(recurrence.Interval);
                     }
                 }
             }
             catch
             {
+                throw;
             }
             return dates;
         }
 
         static DateTimeCollection GenerateWeeklyRecurrenceDates(Recurrence recurrence, int maxDatesToGenerate, DateTime startDate)
         {
-            DateTimeFormatInfo dateInfo = CultureInfo.CurrentUICulture.DateTimeFormat;
+            DateTimeFormatInfo dateInfo = CultureInfo.InvariantCulture.DateTimeFormat;
             DateTimeCollection dates = new DateTimeCollection();
             int hours = 0;
             int minutes = 0;
             string dayPosition = string.Empty;
+            DayOfWeek startDay = startDate.DayOfWeek;
 
             try
             {
@@ -661,7 +670,7 @@ namespace JalriZo.iCalendar
 
                 if (recurrence.ByHours != null)
                     hours = Convert.ToInt32(recurrence.ByHours[0]);
-                else if (recurrence.ByMinutes != null)
+                if (recurrence.ByMinutes != null)
                     minutes = Convert.ToInt32(recurrence.ByMinutes[0]);
 
                 if (recurrence.ByDays != null)
@@ -681,7 +690,7 @@ namespace JalriZo.iCalendar
                             while (dates.Count < recurrence.Count)
                             {
                                 dates.Add(new DateTime(startDate.Year, startDate.Month, startDate.Day, hours, minutes, 0));
-                                startDate = startDate.AddDays(1);
+                                startDate = startDate.AddDays(7);
 
                                 if (dates.Count >= recurrence.Count)
                                     break;
@@ -694,9 +703,10 @@ namespace JalriZo.iCalendar
                             {
                                 int currentWeek = GetWeekOfYear(startDate);
                                 //boost within the week
-                                while (GetWeekOfYear(startDate) == currentWeek)
+                                while (GetWeekOfYear(startDate) == currentWeek || startDate.DayOfWeek != GetFirstDayOfWeek(CultureInfo.CurrentUICulture))
                                 {
-                                    dates.Add(new DateTime(startDate.Year, startDate.Month, startDate.Day, hours, minutes, 0));
+                                    if (startDate.DayOfWeek == startDay)
+                                        dates.Add(new DateTime(startDate.Year, startDate.Month, startDate.Day, hours, minutes, 0));
                                     startDate = startDate.AddDays(1);
 
                                     if (dates.Count >= recurrence.Count)
@@ -733,7 +743,7 @@ namespace JalriZo.iCalendar
                             {
                                 int currentWeek = GetWeekOfYear(startDate);
                                 //boost within the week
-                                while (GetWeekOfYear(startDate) == currentWeek)
+                                while (GetWeekOfYear(startDate) == currentWeek || startDate.DayOfWeek != GetFirstDayOfWeek(CultureInfo.CurrentUICulture))
                                 {
                                     string dayOfWeek = dateInfo.GetDayName(startDate.DayOfWeek).Substring(0, 2).ToUpper();
                                     if (dayPosition.IndexOf(dayOfWeek) >= 0)
@@ -761,7 +771,7 @@ namespace JalriZo.iCalendar
                             while (DateTime.Compare(startDate, recurrence.DateUntil) < 0)
                             {
                                 dates.Add(new DateTime(startDate.Year, startDate.Month, startDate.Day, hours, minutes, 0));
-                                startDate = startDate.AddDays(1);
+                                startDate = startDate.AddDays(7);
                             }
                         }
                         else
@@ -771,9 +781,10 @@ namespace JalriZo.iCalendar
                             {
                                 int currentWeek = GetWeekOfYear(startDate);
                                 //boost within the week
-                                while (GetWeekOfYear(startDate) == currentWeek)
+                                while (GetWeekOfYear(startDate) == currentWeek || startDate.DayOfWeek != GetFirstDayOfWeek(CultureInfo.CurrentUICulture))
                                 {
-                                    dates.Add(new DateTime(startDate.Year, startDate.Month, startDate.Day, hours, minutes, 0));
+                                    if (startDate.DayOfWeek == startDay)
+                                        dates.Add(new DateTime(startDate.Year, startDate.Month, startDate.Day, hours, minutes, 0));
                                     startDate = startDate.AddDays(1);
 
                                     if (DateTime.Compare(startDate, recurrence.DateUntil) >= 0)
@@ -807,7 +818,7 @@ namespace JalriZo.iCalendar
                             {
                                 int currentWeek = GetWeekOfYear(startDate);
                                 //boost within the week
-                                while (GetWeekOfYear(startDate) == currentWeek)
+                                while (GetWeekOfYear(startDate) == currentWeek || startDate.DayOfWeek != GetFirstDayOfWeek(CultureInfo.CurrentUICulture))
                                 {
                                     string dayOfWeek = dateInfo.GetDayName(startDate.DayOfWeek).Substring(0, 2).ToUpper();
                                     if (dayPosition.IndexOf(dayOfWeek) >= 0)
@@ -835,7 +846,7 @@ namespace JalriZo.iCalendar
                             for (int i = 0; i < maxDatesToGenerate; i++)
                             {
                                 dates.Add(new DateTime(startDate.Year, startDate.Month, startDate.Day, hours, minutes, 0));
-                                startDate = startDate.AddDays(1);
+                                startDate = startDate.AddDays(7);
                             }
                         }
                         else
@@ -845,9 +856,10 @@ namespace JalriZo.iCalendar
                             {
                                 int currentWeek = GetWeekOfYear(startDate);
                                 //boost within the week
-                                while (GetWeekOfYear(startDate) == currentWeek)
+                                while (GetWeekOfYear(startDate) == currentWeek || startDate.DayOfWeek != GetFirstDayOfWeek(CultureInfo.CurrentUICulture))
                                 {
-                                    dates.Add(new DateTime(startDate.Year, startDate.Month, startDate.Day, hours, minutes, 0));
+                                    if (startDate.DayOfWeek == startDay)
+                                        dates.Add(new DateTime(startDate.Year, startDate.Month, startDate.Day, hours, minutes, 0));
                                     startDate = startDate.AddDays(1);
 
                                     if (i >= maxDatesToGenerate)
@@ -883,7 +895,7 @@ namespace JalriZo.iCalendar
                             {
                                 int currentWeek = GetWeekOfYear(startDate);
                                 //boost within the week
-                                while (GetWeekOfYear(startDate) == currentWeek)
+                                while (GetWeekOfYear(startDate) == currentWeek || startDate.DayOfWeek != GetFirstDayOfWeek(CultureInfo.CurrentUICulture))
                                 {
                                     string dayOfWeek = dateInfo.GetDayName(startDate.DayOfWeek).Substring(0, 2).ToUpper();
 
@@ -905,13 +917,14 @@ namespace JalriZo.iCalendar
             }
             catch
             {
+                throw;
             }
             return dates;
         }
 
         static DateTimeCollection GenerateDailyRecurrenceDates(Recurrence recurrence, int maxDatesToGenerate, DateTime startDate)
         {
-            DateTimeFormatInfo dateInfo = CultureInfo.CurrentUICulture.DateTimeFormat;
+            DateTimeFormatInfo dateInfo = CultureInfo.InvariantCulture.DateTimeFormat;
 
             DateTimeCollection dates = new DateTimeCollection();
             string references = string.Empty;
@@ -925,7 +938,7 @@ namespace JalriZo.iCalendar
 
                 if (recurrence.ByHours != null)
                     hours = Convert.ToInt32(recurrence.ByHours[0]);
-                else if (recurrence.ByMinutes != null)
+                if (recurrence.ByMinutes != null)
                     minutes = Convert.ToInt32(recurrence.ByMinutes[0]);
 
                 if (recurrence.ByDays != null)
@@ -937,24 +950,24 @@ namespace JalriZo.iCalendar
                     {
                         for (int i = 0; i < recurrence.Count; i++)
                         {
-                            startDate = startDate.AddDays(recurrence.Interval);
                             dates.Add(new DateTime(startDate.Year, startDate.Month, startDate.Day, hours, minutes, 0));
+                            startDate = startDate.AddDays(recurrence.Interval);
                         }
                     }
                     else if (recurrence.DateUntil != DateTime.MinValue)
                     {
                         while (DateTime.Compare(startDate, recurrence.DateUntil) < 0)
                         {
-                            startDate = startDate.AddDays(recurrence.Interval);
                             dates.Add(new DateTime(startDate.Year, startDate.Month, startDate.Day, hours, minutes, 0));
+                            startDate = startDate.AddDays(recurrence.Interval);
                         }
                     }
                     else
                     {
                         for (int i = 0; i < maxDatesToGenerate; i++)
                         {
-                            startDate = startDate.AddDays(recurrence.Interval);
                             dates.Add(new DateTime(startDate.Year, startDate.Month, startDate.Day, hours, minutes, 0));
+                            startDate = startDate.AddDays(recurrence.Interval);
                         }
                     }
                 }
@@ -962,7 +975,7 @@ namespace JalriZo.iCalendar
                 {
                     if (recurrence.Count > 0)
                     {
-                        for (int i = 0; i < recurrence.Count; i++)
+                        while (dates.Count < recurrence.Count)
                         {
                             string dayPosition = dateInfo.GetDayName(startDate.DayOfWeek).Substring(0, 2).ToUpper();
                             if (references.IndexOf(dayPosition) >= 0)
@@ -976,37 +989,38 @@ namespace JalriZo.iCalendar
                     {
                         while (DateTime.Compare(startDate, recurrence.DateUntil) < 0)
                         {
-                            startDate = startDate.AddDays(recurrence.Interval);
                             string dayPosition = dateInfo.GetDayName(startDate.DayOfWeek).Substring(0, 2).ToUpper();
                             if (references.IndexOf(dayPosition) >= 0)
                             {
                                 dates.Add(new DateTime(startDate.Year, startDate.Month, startDate.Day, hours, minutes, 0));
                             }
+                            startDate = startDate.AddDays(recurrence.Interval);
                         }
                     }
                     else
                     {
                         for (int i = 0; i < maxDatesToGenerate; i++)
                         {
-                            startDate = startDate.AddDays(recurrence.Interval);
                             string dayPosition = dateInfo.GetDayName(startDate.DayOfWeek).Substring(0, 2).ToUpper();
                             if (references.IndexOf(dayPosition) >= 0)
                             {
                                 dates.Add(new DateTime(startDate.Year, startDate.Month, startDate.Day, hours, minutes, 0));
                             }
+                            startDate = startDate.AddDays(recurrence.Interval);
                         }
                     }
                 }
             }
             catch
             {
+                throw;
             }
             return dates;
         }
 
         static DateTimeCollection GenerateHourlyRecurrenceDates(Recurrence recurrence, int maxDatesToGenerate, DateTime startDate)
         {
-            DateTimeFormatInfo dateInfo = CultureInfo.CurrentUICulture.DateTimeFormat;
+            DateTimeFormatInfo dateInfo = CultureInfo.InvariantCulture.DateTimeFormat;
 
             DateTimeCollection dates = new DateTimeCollection();
             string references = string.Empty;
@@ -1020,7 +1034,7 @@ namespace JalriZo.iCalendar
 
                 if (recurrence.ByMinutes != null)
                     minutes = Convert.ToInt32(recurrence.ByMinutes[0]);
-                else if (recurrence.BySeconds != null)
+                if (recurrence.BySeconds != null)
                     seconds = Convert.ToInt32(recurrence.BySeconds[0]);
 
                 if (recurrence.ByDays != null)
@@ -1032,24 +1046,24 @@ namespace JalriZo.iCalendar
                     {
                         for (int i = 0; i < recurrence.Count; i++)
                         {
-                            startDate = startDate.AddHours(recurrence.Interval);
                             dates.Add(new DateTime(startDate.Year, startDate.Month, startDate.Day, startDate.Hour, minutes, seconds));
+                            startDate = startDate.AddHours(recurrence.Interval);
                         }
                     }
                     else if (recurrence.DateUntil != DateTime.MinValue)
                     {
                         while (DateTime.Compare(startDate, recurrence.DateUntil) < 0)
                         {
-                            startDate = startDate.AddHours(recurrence.Interval);
                             dates.Add(new DateTime(startDate.Year, startDate.Month, startDate.Day, startDate.Hour, minutes, seconds));
+                            startDate = startDate.AddHours(recurrence.Interval);
                         }
                     }
                     else
                     {
                         for (int i = 0; i < maxDatesToGenerate; i++)
                         {
-                            startDate = startDate.AddHours(recurrence.Interval);
                             dates.Add(new DateTime(startDate.Year, startDate.Month, startDate.Day, startDate.Hour, minutes, seconds));
+                            startDate = startDate.AddHours(recurrence.Interval);
                         }
                     }
                 }
@@ -1057,7 +1071,7 @@ namespace JalriZo.iCalendar
                 {
                     if (recurrence.Count > 0)
                     {
-                        for (int i = 0; i < recurrence.Count; i++)
+                        while (dates.Count < recurrence.Count)
                         {
                             string dayPosition = dateInfo.GetDayName(startDate.DayOfWeek).Substring(0, 2).ToUpper();
                             if (references.IndexOf(dayPosition) >= 0)
@@ -1095,13 +1109,14 @@ namespace JalriZo.iCalendar
             }
             catch
             {
+                throw;
             }
             return dates;
         }
 
         static DateTimeCollection GenerateMinutelyRecurrenceDates(Recurrence recurrence, int maxDatesToGenerate, DateTime startDate)
         {
-            DateTimeFormatInfo dateInfo = CultureInfo.CurrentUICulture.DateTimeFormat;
+            DateTimeFormatInfo dateInfo = CultureInfo.InvariantCulture.DateTimeFormat;
 
             DateTimeCollection dates = new DateTimeCollection();
             string references = string.Empty;
@@ -1123,24 +1138,24 @@ namespace JalriZo.iCalendar
                     {
                         for (int i = 0; i < recurrence.Count; i++)
                         {
-                            startDate = startDate.AddMinutes(recurrence.Interval);
                             dates.Add(new DateTime(startDate.Year, startDate.Month, startDate.Day, startDate.Hour, startDate.Minute, seconds));
+                            startDate = startDate.AddMinutes(recurrence.Interval);
                         }
                     }
                     else if (recurrence.DateUntil != DateTime.MinValue)
                     {
                         while (DateTime.Compare(startDate, recurrence.DateUntil) < 0)
                         {
-                            startDate = startDate.AddMinutes(recurrence.Interval);
                             dates.Add(new DateTime(startDate.Year, startDate.Month, startDate.Day, startDate.Hour, startDate.Minute, seconds));
+                            startDate = startDate.AddMinutes(recurrence.Interval);
                         }
                     }
                     else
                     {
                         for (int i = 0; i < maxDatesToGenerate; i++)
                         {
-                            startDate = startDate.AddMinutes(recurrence.Interval);
                             dates.Add(new DateTime(startDate.Year, startDate.Month, startDate.Day, startDate.Hour, startDate.Minute, seconds));
+                            startDate = startDate.AddMinutes(recurrence.Interval);
                         }
                     }
                 }
@@ -1148,7 +1163,7 @@ namespace JalriZo.iCalendar
                 {
                     if (recurrence.Count > 0)
                     {
-                        for (int i = 0; i < recurrence.Count; i++)
+                        while (dates.Count < recurrence.Count)
                         {
                             string dayPosition = dateInfo.GetDayName(startDate.DayOfWeek).Substring(0, 2).ToUpper();
                             if (references.IndexOf(dayPosition) >= 0)
@@ -1186,13 +1201,14 @@ namespace JalriZo.iCalendar
             }
             catch
             {
+                throw;
             }
             return dates;
         }
 
         static DateTimeCollection GenerateSecondlyRecurrenceDates(Recurrence recurrence, int maxDatesToGenerate, DateTime startDate)
         {
-            DateTimeFormatInfo dateInfo = CultureInfo.CurrentUICulture.DateTimeFormat;
+            DateTimeFormatInfo dateInfo = CultureInfo.InvariantCulture.DateTimeFormat;
 
             DateTimeCollection dates = new DateTimeCollection();
             string references = string.Empty;
@@ -1207,24 +1223,24 @@ namespace JalriZo.iCalendar
                     {
                         for (int i = 0; i < recurrence.Count; i++)
                         {
-                            startDate = startDate.AddSeconds(recurrence.Interval);
                             dates.Add(new DateTime(startDate.Year, startDate.Month, startDate.Day, startDate.Hour, startDate.Minute, startDate.Second));
+                            startDate = startDate.AddSeconds(recurrence.Interval);
                         }
                     }
                     else if (recurrence.DateUntil != DateTime.MinValue)
                     {
                         while (DateTime.Compare(startDate, recurrence.DateUntil) < 0)
                         {
-                            startDate = startDate.AddSeconds(recurrence.Interval);
                             dates.Add(new DateTime(startDate.Year, startDate.Month, startDate.Day, startDate.Hour, startDate.Minute, startDate.Second));
+                            startDate = startDate.AddSeconds(recurrence.Interval);
                         }
                     }
                     else
                     {
                         for (int i = 0; i < maxDatesToGenerate; i++)
                         {
-                            startDate = startDate.AddSeconds(recurrence.Interval);
                             dates.Add(new DateTime(startDate.Year, startDate.Month, startDate.Day, startDate.Hour, startDate.Minute, startDate.Second));
+                            startDate = startDate.AddSeconds(recurrence.Interval);
                         }
                     }
                 }
@@ -1232,7 +1248,7 @@ namespace JalriZo.iCalendar
                 {
                     if (recurrence.Count > 0)
                     {
-                        for (int i = 0; i < recurrence.Count; i++)
+                        while (dates.Count < recurrence.Count)
                         {
                             string dayPosition = dateInfo.GetDayName(startDate.DayOfWeek).Substring(0, 2).ToUpper();
                             if (references.IndexOf(dayPosition) >= 0)
@@ -1270,6 +1286,7 @@ namespace JalriZo.iCalendar
             }
             catch
             {
+                throw;
             }
             return dates;
         }
@@ -1306,9 +1323,13 @@ namespace JalriZo.iCalendar
             System.Globalization.Calendar cal = currentCulture.Calendar;
 
             result = cal.AddWeeks(new DateTime(year, 1, 1), weekNumber - 2);
-            while (GetWeekOfYear(result) < weekNumber)
+            while (GetWeekOfYear(result) != weekNumber)
             {
                 result = result.AddDays(1);
+            }
+            while (result.DayOfWeek != currentCulture.DateTimeFormat.FirstDayOfWeek)
+            {
+                result = result.AddDays(-1);
             }
             return result;
         }
@@ -1328,7 +1349,7 @@ namespace JalriZo.iCalendar
 
         internal static DateTime GetDayInMonthByDayPosition(int year, int month, string dayPosition)
         {
-            DateTimeFormatInfo dateInfo = CultureInfo.CurrentUICulture.DateTimeFormat;
+            DateTimeFormatInfo dateInfo = CultureInfo.InvariantCulture.DateTimeFormat;
             DateTime dtDay;
             string weekDay;
             if (dayPosition.IndexOf("-") == 0)
