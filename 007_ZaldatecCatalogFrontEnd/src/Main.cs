@@ -88,12 +88,23 @@ namespace Zaldatec.Catalog.FrontEnd
 
         private void btnDeleteProfile_Click(object sender, EventArgs e)
         {
+            if (cbProfiles.SelectedItem == null)
+            {
+                return;
+            }
+
             _profilesManager.DeleteProfile((string)cbProfiles.SelectedItem);
+            _profile = null;
             ShowProfiles(null);
         }
 
         private void btnSave_Click(object sender, EventArgs e)
         {
+            if (_profile == null)
+            {
+                return;
+            }
+
             _profile.SetValue(BaseSyncSettings.ServiceSection, "Provider", cbProvider.SelectedItem);
             _profile.SetValue(BaseSyncSettings.ServiceSection, "EnableSubscription", chkEnableSubscription.Checked);
             _profile.SetValue(ExchangeSyncSettings.Section, "LdapServer", txtLdapServer.Text);
@@ -107,6 +118,11 @@ namespace Zaldatec.Catalog.FrontEnd
 
         private void btnSettings_Click(object sender, EventArgs e)
         {
+            if (_profile == null)
+            {
+                return;
+            }
+
             using (Dialogs.Settings dialog = new Dialogs.Settings(_profile, (Provider)cbProvider.SelectedItem))
             {
                 dialog.ShowDialog(this);
@@ -191,6 +207,11 @@ namespace Zaldatec.Catalog.FrontEnd
 
         private void btnDiagnostics_Click(object sender, EventArgs e)
         {
+            if (_profile == null)
+            {
+                return;
+            }
+
             SyncSettings settings = new SyncSettings(_profile);
             settings.Load();
             txtDiagnostics.Clear();

@@ -45,7 +45,7 @@ namespace Zaldatec.Catalog.FrontEnd
 						control.Visible = controlState.Visible;
 						control.Enabled = controlState.Enabled;
 
-						if (controlState.Visible)
+						if (controlState.Value != null)
 						{
 							SetValue(controlState.ControlType, control, controlState.Value);
 						}

@@ -77,7 +77,7 @@ namespace Zaldatec.Catalog.FrontEnd.UserControls
                 if ((cbAddrBook.SelectedIndex == -1) && (cbAddrBook.Items.Count > 0))
                     cbAddrBook.SelectedIndex = 0;
             }
-            catch (Exception) { }
+            catch (Exception ex) { MessageBox.Show(this, ex.Message); }
         }
 
         private void rbNovellAddressBook_CheckedChanged(object sender, EventArgs e)
