@@ -143,6 +143,7 @@ namespace Zaldatec.Catalog.FrontEnd
         {
             Provider provider = (Provider)cbProvider.SelectedItem;
             pnlProviderSettings.Controls.Clear();
+            _providerSettings?.Dispose();
             _providerSettings = provider == Provider.Groupwise ? new SettingsGroupwise() : new BaseSettings();
             _providerSettings.Dock = DockStyle.Fill;
             _providerSettings.LoadSettings(_profile);

@@ -78,9 +78,12 @@ namespace Zaldatec.Catalog.FrontEnd.UserControls
                         {
                             try
                             {
-                                sc.WaitForStatus(desiredStatus, TimeSpan.FromMilliseconds(waitMiliseconds));
+                                using (var waiter = new ServiceController(serviceName))
+                                {
+                                    waiter.WaitForStatus(desiredStatus, TimeSpan.FromMilliseconds(waitMiliseconds));
+                                }
                             }
-                            catch (System.ServiceProcess.TimeoutException)
+                            catch (Exception)
                             {
                                 // State might have changed since last check, ignore exception 
                             }
@@ -91,6 +94,7 @@ namespace Zaldatec.Catalog.FrontEnd.UserControls
                         for (var i = 1; i <= 1000; i++)
                         {
                             Thread.Sleep(60);
+                            sc.Refresh();
                             if (sc.Status == desiredStatus)
                             {
                                 i = 1000;
