@@ -1,6 +1,10 @@
 using System;
+using System.Linq;
+using System.Threading;
+using System.Xml.Linq;
 using JalriZo.iCalendar;
 using JalriZo.iCalendar.Components;
+using JalriZo.iCalendar.Parameters;
 using JalriZo.iCalendar.Properties;
 using Xunit;
 
@@ -36,6 +40,158 @@ namespace Zaldatec.Catalog.Tests
                 "SUMMARY:" + new string('x', 67) + "\r\n xxx\r\nUID:uid-2\r\nRECURRENCE-ID:20240302T090000Z\r\n" +
                 "ATTENDEE:mailto:anna@example.com\r\nEND:VEVENT\r\nEND:VCALENDAR\r\n",
                 calendar.ToString());
+        }
+
+        /// <summary>Text with markup characters stays text in the RDF and xCal output.</summary>
+        [Fact]
+        public void RdfAndXmlOutputEscapeMarkupInText()
+        {
+            var properties = new PropertyCollection();
+            properties.Add(new Summary(new ParameterCollection(), "Tom & Jerry <b>"));
+            properties.Add(new Description(new ParameterCollection(), "a < b & c"));
+            properties.Add(new RequestStatus(new ParameterCollection(), "2.0;Done & <ok>"));
+            properties.Add(new Categories(new ParameterCollection(), "R&D"));
+            properties.Add(new URL(new ParameterCollection(), "http://example.com/?a=1&b=2"));
+            properties.Add(new Attachment(new ParameterCollection(), "http://example.com/f?x=1&y=2"));
+            var calendar = new Calendar(new PropertyCollection(), new ComponentCollection());
+            calendar.Components.Add(new VEvent(properties));
+
+            var rdf = XDocument.Parse(calendar.ToRDF()).Descendants().ToDictionary(e => e.Name.LocalName, e => e.Value);
+            var xml = XDocument.Parse(calendar.ToXML()).Descendants().ToDictionary(e => e.Name.LocalName, e => e.Value);
+
+            Assert.Equal("Tom & Jerry <b>", rdf["summary"]);
+            Assert.Equal("a < b & c", rdf["description"]);
+            Assert.Equal("2.0;Done & <ok>", rdf["request-status"]);
+            Assert.Equal("R&D", rdf["categories"]);
+            Assert.Equal("http://example.com/?a=1&b=2", rdf["url"]);
+            Assert.Equal("http://example.com/f?x=1&y=2", rdf["attach"]);
+            Assert.Equal("http://example.com/?a=1&b=2", xml["url"]);
+        }
+
+        /// <summary>Address parameters take the quoted values (and lists) of RFC 2445 and write them quoted.</summary>
+        [Fact]
+        public void ParametersTakeQuotedAddresses()
+        {
+            Assert.Equal("ALTREP=\"http://example.com/note.html\"", Parameter.Create("ALTREP", "\"http://example.com/note.html\"").ToString());
+            var member = (Member)Parameter.Create("MEMBER", "\"mailto:dev@example.com\",\"mailto:ops@example.com\"");
+            Assert.Equal(2, member.Groups.Count);
+            Assert.Equal("MEMBER=\"mailto:dev@example.com\",\"mailto:ops@example.com\"", member.ToString());
+            Assert.Equal("mailto:anna@example.com", ((DelegatedFrom)Parameter.Create("DELEGATED-FROM", "\"mailto:anna@example.com\"")).Delegators[0].ToString());
+            Assert.Equal("mailto:bob@example.com", ((DelegatedTo)Parameter.Create("DELEGATED-TO", "\"mailto:bob@example.com\"")).Delegators[0].ToString());
+        }
+
+        /// <summary>Property values in their standard forms are read as what they mean.</summary>
+        [Fact]
+        public void PropertiesReadStandardValues()
+        {
+            var binary = new ParameterCollection();
+            binary.Add(Parameter.Create("ENCODING", "BASE64"));
+            binary.Add(Parameter.Create("VALUE", "BINARY"));
+            var attachment = new Attachment(binary, "SGVsbG8=");
+            Assert.Equal("Hello", System.Text.Encoding.ASCII.GetString(attachment.BinaryAttchmentData));
+            Assert.Equal("SGVsbG8=", attachment.Value);
+
+            Assert.Equal(new DateTime(2024, 3, 1, 9, 30, 15), new DateTimeStamp(new ParameterCollection(), "20240301T093015Z").DateTime);
+
+            var dateTime = new ParameterCollection();
+            dateTime.Add(Parameter.Create("VALUE", "DATE-TIME"));
+            Assert.Equal(new DateTime(2024, 3, 1, 8, 45, 0), new Trigger(dateTime, "20240301T084500Z").DateTime);
+
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                var geo = new GEO(new ParameterCollection(), "37.5;-122.25");
+                Assert.Equal(37.5f, geo.Lattitude);
+                Assert.Equal("37.5;-122.25", geo.Value);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
+        /// <summary>Valid values pass validation and are written back as they were given.</summary>
+        [Fact]
+        public void PropertiesValidateAndWriteStandardValues()
+        {
+            var period = new ParameterCollection();
+            period.Add(Parameter.Create("VALUE", "PERIOD"));
+            new RecurrenceDate(period, "20240301T090000Z/PT1H").Validate();
+            var before = new Trigger(new ParameterCollection(), "-PT15M");
+            before.Validate();
+            Assert.Equal("-PT15M", before.Value);
+            var atStart = new Trigger(new ParameterCollection(), "PT0S");
+            atStart.Validate();
+            Assert.Equal("PT0S", atStart.Value);
+
+            Assert.Equal("REPEAT:3\r\n", new Repeat(new ParameterCollection(), 3).ToString());
+            Assert.Equal("2.0", new RequestStatus(new ParameterCollection(), "2.0").Value);
+            Assert.Equal("2.0;Success", new RequestStatus(new ParameterCollection(), "2.0;Success").Value);
+        }
+
+        /// <summary>Components keep every recurrence, attendee, category and alarm they are given.</summary>
+        [Fact]
+        public void ComponentsKeepAllTheirParts()
+        {
+            var start = new DateTime(2024, 3, 4, 9, 0, 0);
+            var rules = new[] { "FREQ=DAILY;COUNT=2", "FREQ=WEEKLY;COUNT=2" }.Select(r => new RecurrenceRule(new ParameterCollection(), r)).ToArray();
+            var properties = new PropertyCollection();
+            properties.Add(new DateTimeStart(new ParameterCollection(), start));
+            properties.Add(new RecurrenceDate(new ParameterCollection(), "20240320T090000"));
+            properties.Add(rules[0]);
+            properties.Add(rules[1]);
+            var vEvent = new VEvent(properties);
+            vEvent.ToBindable();
+            var expected = new[] { new DateTime(2024, 3, 20, 9, 0, 0) }
+                .Concat(rules.SelectMany(r => Recurrence.GenerateRecurrenceDates(r.Recurrence, start, vEvent.TotalDatesToGenerate).Cast<DateTime>()));
+            Assert.Equal(expected, vEvent.RecurrenceDateTimes.Cast<DateTime>());
+
+            vEvent.Categories.Add("Work");
+            Assert.Equal("Work", vEvent.Categories.ToString());
+
+            var alarmProperties = new PropertyCollection();
+            alarmProperties.Add(new JalriZo.iCalendar.Properties.Action(new ParameterCollection(), "EMAIL"));
+            alarmProperties.Add(new Attendee(new ParameterCollection(), "mailto:anna@example.com"));
+            alarmProperties.Add(new Attendee(new ParameterCollection(), "mailto:bob@example.com"));
+            var alarm = new VAlarm(alarmProperties);
+            alarm.ToBindable();
+            Assert.Equal(2, alarm.Attendees.Count);
+
+            var alarms = new ComponentCollection();
+            alarms.Add(alarm);
+            Assert.Contains("BEGIN:VALARM", Component.Create("VTODO", new PropertyCollection(), alarms).ToString());
+        }
+
+        /// <summary>A zone with daylight saving: standard time from the autumn change, daylight time from the spring one; found by its TZID.</summary>
+        [Fact]
+        public void TimeZoneHasStandardAndDaylightRules()
+        {
+            var zone = VTimeZone.TimeZone(new CentralEuropeanZone());
+            int year = DateTime.Now.Year;
+            Assert.Equal(
+                "BEGIN:VTIMEZONE\r\nTZID:CET\r\n" +
+                "BEGIN:STANDARD\r\nTZNAME:CET\r\nDTSTART:" + year + "1027T030000\r\nTZOFFSETTO:+0100\r\nTZOFFSETFROM:+0200\r\nEND:STANDARD\r\n" +
+                "BEGIN:DAYLIGHT\r\nTZNAME:CET (DST)\r\nDTSTART:" + year + "0331T020000\r\nTZOFFSETTO:+0200\r\nTZOFFSETFROM:+0100\r\nEND:DAYLIGHT\r\n" +
+                "END:VTIMEZONE\r\n",
+                zone.ToString());
+
+            var zones = new VTimeZoneCollection();
+            zones.Add(zone);
+            Assert.Same(zone, zones.FindTimeZoneByTZID("CET"));
+        }
+
+        /// <summary>Daylight saving from 31 March 02:00 to 27 October 03:00, one hour ahead of UTC+1.</summary>
+        private sealed class CentralEuropeanZone : TimeZone
+        {
+            public override string StandardName => "CET";
+            public override string DaylightName => "CEST";
+
+            public override System.Globalization.DaylightTime GetDaylightChanges(int year) =>
+                new System.Globalization.DaylightTime(new DateTime(year, 3, 31, 2, 0, 0), new DateTime(year, 10, 27, 3, 0, 0), TimeSpan.FromHours(1));
+
+            public override TimeSpan GetUtcOffset(DateTime time) =>
+                TimeSpan.FromHours(IsDaylightSavingTime(time) ? 2 : 1);
         }
     }
 }

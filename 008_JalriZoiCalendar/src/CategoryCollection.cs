@@ -9,7 +9,7 @@ using System.Text;
 	public class CategoryCollection: CollectionBase {
 
 		public CategoryCollection(string categories) {
-			foreach(string category in categories.Split(',')) {
+			foreach(string category in categories.Split(new char[] {','}, StringSplitOptions.RemoveEmptyEntries)) {
 				Add(category);
 			}
 		}

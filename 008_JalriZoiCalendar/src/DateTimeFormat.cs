@@ -7,7 +7,7 @@ namespace JalriZo.iCalendar {
         }
 
         public static string Format(DateTime date) {
-            return string.Format (_UTCFormat, date);
+            return string.Format (_UTCFormat, date.ToUniversalTime());
         }
 
         public static string Format(DateTime date, bool utc) {
@@ -27,7 +27,7 @@ namespace JalriZo.iCalendar {
                 int hour = Convert.ToInt32(dateString.Substring(9,2));
                 int minute = Convert.ToInt32(dateString.Substring(11,2));
                 int second = Convert.ToInt32(dateString.Substring(13,2));
-                return new DateTime (year, month, day, hour, minute, second);
+                return new DateTime (year, month, day, hour, minute, second, dateString.EndsWith ("Z") ? DateTimeKind.Utc : DateTimeKind.Unspecified);
             } else {
                 return new DateTime (year, month, day);
             }

@@ -20,6 +20,9 @@ namespace JalriZo.iCalendar {
             if (remainingDuration >= _milisecsInWeek && remainingDuration % _milisecsInWeek == 0) {
                 valueString.Append(remainingDuration / _milisecsInWeek);
                 valueString.Append('W');
+            } else if (remainingDuration < _milisecsInSecond) {
+                // under one second: written as zero seconds
+                valueString.Append("T0S");
             } else {
                 if (remainingDuration >= _milisecsInDay) {
                     valueString.Append(remainingDuration / _milisecsInDay);
@@ -28,7 +31,7 @@ namespace JalriZo.iCalendar {
                 }
 
                 // We must deal with hours, minutes, and seconds
-                if (remainingDuration > 0) {
+                if (remainingDuration >= _milisecsInSecond) {
                     valueString.Append('T');
                 }
 

@@ -533,7 +533,10 @@ namespace JalriZo.iCalendar.Components
 				// add category to collection of categories
 				else if( name == Property.Categories )
 				{
-					this.Categories.Add( property.ToString() );
+					foreach( string category in ((Categories) property).CategoriesList )
+					{
+						this.Categories.Add( category );
+					}
 				}
 				// add comment to collection of comments
 				else if( name == Property.Comment )
@@ -583,8 +586,11 @@ namespace JalriZo.iCalendar.Components
 				// loop on all rules
 				foreach(RecurrenceRule rule in this._recurrenceRules)
 				{
-					// generate all recurrence dates
-					this._recurrenceDateTimes = Recurrence.GenerateRecurrenceDates(rule.Recurrence, this._dtstart.DateTime, this.TotalDatesToGenerate);
+					// generate all recurrence dates and add them to the ones already there
+					foreach( DateTime date in Recurrence.GenerateRecurrenceDates(rule.Recurrence, this._dtstart.DateTime, this.TotalDatesToGenerate) )
+					{
+						this.RecurrenceDateTimes.Add( date );
+					}
 				}
 			}	
 		}

@@ -227,6 +227,10 @@ namespace JalriZo.iCalendar.Components
 				{
 					return new VEvent(properties, components);
 				}
+				else if( Component.VToDo.Equals(name) )
+				{
+					return new VToDo(properties, components);
+				}
 				else
 				{	
 					throw new ArgumentOutOfRangeException("Unkown component " + name);

@@ -300,6 +300,7 @@ namespace JalriZo.iCalendar.Components
 				else if( name == Property.Attendee )
 				{
 					this.Attendee	= (Attendee) property;
+					this.Attendees.Add( (Attendee) property );
 				}
 				else if( name == Property.Attachment )
 				{

@@ -216,9 +216,9 @@ namespace JalriZo.iCalendar.Components
 			PropertyCollection props = new PropertyCollection();
 			props.Add(tzid);
 
-			// set up the standard timezone
+			// set up the standard timezone: it starts where daylight saving ends
 			TimeZoneName tzname1 = new TimeZoneName(new ParameterCollection(), tz.StandardName);
-			DateTimeStart dtstart = new DateTimeStart(new ParameterCollection(), tz.GetDaylightChanges(DateTime.Now.Year).Start);
+			DateTimeStart dtstart = new DateTimeStart(new ParameterCollection(), tz.GetDaylightChanges(DateTime.Now.Year).End);
 			TimeZoneOffsetTo to = new TimeZoneOffsetTo(new ParameterCollection(), tz.GetUtcOffset(dtstart.DateTime).Ticks);
 			TimeZoneOffsetFrom from = new TimeZoneOffsetFrom(null, tz.GetUtcOffset(dtstart.DateTime).Ticks + tz.GetDaylightChanges(dtstart.DateTime.Year).Delta.Ticks);
 
@@ -232,7 +232,7 @@ namespace JalriZo.iCalendar.Components
 			coll.Add(new Standard(props1));
 
 			// set up the daylight timezone
-			if(tz.IsDaylightSavingTime(dtstart.DateTime))
+			if(tz.GetDaylightChanges(dtstart.DateTime.Year).Delta != TimeSpan.Zero)
 			{
 				TimeZoneName tzname2 = new TimeZoneName(new ParameterCollection(), tz.StandardName + " (DST)");
 				DateTimeStart dtstart2 = new DateTimeStart(new ParameterCollection(), tz.GetDaylightChanges(DateTime.Now.Year).Start);

@@ -4,6 +4,7 @@ using System;
 using System.Collections;
 using System.Text;
 using JalriZo.iCalendar;
+using JalriZo.iCalendar.Properties;
 
 #endregion
 
@@ -55,7 +56,8 @@ namespace JalriZo.iCalendar.Components
 		{
 			foreach(VTimeZone c in this) 
 			{
-				if(c.TZID.ToString() == tzid) 
+				Property id = c.Properties.FindPropertyByName(Property.TimeZoneIdentifier);
+				if(id != null && id.Value == tzid) 
 				{
 					return c;
 				}

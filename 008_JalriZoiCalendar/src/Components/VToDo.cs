@@ -11,6 +11,7 @@ namespace JalriZo.iCalendar.Components
 
 		#region Private Fields
 		private Completed _completed;
+		private ComponentCollection _alarms;
 
 		private GEO _geo;
 		private Location _location;
@@ -26,8 +27,14 @@ namespace JalriZo.iCalendar.Components
 
 		#region Constructors
 		public VToDo( PropertyCollection properties ) :
+			this( properties, null )
+		{
+		}
+
+		public VToDo( PropertyCollection properties, ComponentCollection alarms ) :
 			base( Component.VToDo, properties) 
 		{
+			_alarms = alarms;
 			// initialize all the local variables
 			_completed = null;
 			_geo = null;
@@ -175,6 +182,19 @@ namespace JalriZo.iCalendar.Components
 					DateTimeEnd = (DateTimeEnd)prop;
 				}
 			}
+		}
+
+		/// <summary>
+		/// the properties, then the alarms
+		/// </summary>
+		public override string ToString()
+		{
+			return string.Format("{0}:{1}\r\n{2}{3}{4}:{1}\r\n",
+				Component.Begin,
+				Name,
+				Properties.ToString(),
+				_alarms != null ? _alarms.ToString() : string.Empty,
+				Component.End);
 		}
 
 		public override void Validate(bool validateAll)

@@ -21,7 +21,7 @@ namespace JalriZo.iCalendar.Parameters
 
 		public AlternateTextRepresentation( string parameterValue ) : this() 
 		{
-			_uri = new Uri(StringUtils.Quote(parameterValue.Trim()));
+			_uri = new Uri(StringUtils.Unquote(parameterValue.Trim()));
 		}
 
 		public AlternateTextRepresentation( Uri uri ) : this()
@@ -43,7 +43,7 @@ namespace JalriZo.iCalendar.Parameters
 		{
 			get
 			{
-				return StringUtils.Unquote(_uri.ToString());
+				return StringUtils.Quote(_uri);
 			}
 		}
 		#endregion

@@ -23,7 +23,10 @@ namespace JalriZo.iCalendar.Parameters
 		public DelegatedFrom( string parameterValue ) : this() 
 		{
 			_delegators = new UriCollection();
-			_delegators.Add(new Uri(parameterValue.Trim()));
+			foreach( string delegator in parameterValue.Split(',') )
+			{
+				_delegators.Add(new Uri(StringUtils.Unquote(delegator.Trim())));
+			}
 		}
 
 		public DelegatedFrom( UriCollection delegatorList ) : this() 

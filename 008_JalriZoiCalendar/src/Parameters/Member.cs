@@ -23,7 +23,10 @@ namespace JalriZo.iCalendar.Parameters
 		public Member( string parameterValue ) : this()
 		{
 			_groups = new UriCollection();
-			_groups.Add(new Uri(parameterValue.Trim()));
+			foreach( string group in parameterValue.Split(',') )
+			{
+				_groups.Add(new Uri(StringUtils.Unquote(group.Trim())));
+			}
 		}
 
 		public Member( UriCollection groups ) : this() 

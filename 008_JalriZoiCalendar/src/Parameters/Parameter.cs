@@ -1,5 +1,6 @@
 #region Usings
 using System;
+using System.Security;
 #endregion
 
 namespace JalriZo.iCalendar.Parameters
@@ -239,7 +240,7 @@ namespace JalriZo.iCalendar.Parameters
 		{
 			return String.Format("<{0}>{1}</{0}>\n",
 				_name.ToLower(),
-				Value
+				SecurityElement.Escape(Value)
 				);
 		}
 

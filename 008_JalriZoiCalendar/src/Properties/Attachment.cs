@@ -1,4 +1,5 @@
 using System;
+using System.Security;
 using System.Text;
 
 using JalriZo.iCalendar.Parameters;
@@ -19,7 +20,7 @@ namespace JalriZo.iCalendar.Properties
             if (encoding != null && JalriZo.iCalendar.Parameters.Encoding.Base64.Equals(encoding.Value) &&
                 dataType != null && JalriZo.iCalendar.Parameters.ValueDataType.Binary.Equals(dataType.Value))
             {
-                _binaryAttchmentData = System.Text.Encoding.ASCII.GetBytes(parameterValue.Trim());
+                _binaryAttchmentData = Convert.FromBase64String(parameterValue.Trim());
             }
             else
             {
@@ -50,7 +51,7 @@ namespace JalriZo.iCalendar.Properties
                 else if (_value != null)
                     return _value;
                 else if (_binaryAttchmentData != null)
-                    return System.Text.Encoding.Default.GetString(_binaryAttchmentData);
+                    return Convert.ToBase64String(_binaryAttchmentData);
 
                 return null;
             }
@@ -76,7 +77,7 @@ namespace JalriZo.iCalendar.Properties
                 output.Append(Parameters.ToRDF());
 
             // Set the value
-            output.Append(Value);
+            output.Append(SecurityElement.Escape(Value));
 
             output.Append(string.Format("</{0}>\n", Name.ToLower()));
 

@@ -1,5 +1,6 @@
 using System;
 using JalriZo.iCalendar.Parameters;
+using System.Security;
 using System.Text;
 using System.Collections;
 
@@ -47,7 +48,7 @@ namespace JalriZo.iCalendar.Properties {
 			if(this.Parameters!=null) {
 				sb.Append(this.Parameters.ToRDF());
 			}
-			sb.Append(this.Value);
+			sb.Append(SecurityElement.Escape(this.Value));
 			sb.Append(string.Format("</{0}>\n",Name.ToLower()));
 			return sb.ToString();
 		}

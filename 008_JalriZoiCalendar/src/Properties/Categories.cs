@@ -1,5 +1,6 @@
 using System;
 using JalriZo.iCalendar.Parameters;
+using System.Security;
 using System.Text;
 
 namespace JalriZo.iCalendar.Properties {
@@ -35,7 +36,7 @@ namespace JalriZo.iCalendar.Properties {
 			if(this.Parameters!=null) {
 				sb.Append(this.Parameters.ToRDF());
 			}
-			sb.Append(this.Value);
+			sb.Append(SecurityElement.Escape(this.Value));
 			sb.Append(string.Format("</{0}>\n",Name.ToLower()));
 			return sb.ToString();
 		}

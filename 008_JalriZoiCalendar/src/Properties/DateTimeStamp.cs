@@ -8,7 +8,7 @@ namespace JalriZo.iCalendar.Properties {
         private DateTime _dateTime;
 
         public DateTimeStamp(ParameterCollection parameters, String parameterValue)
-            : this(parameters, DateFormat.Parse(parameterValue)) { }
+            : this(parameters, DateTimeFormat.Parse(parameterValue)) { }
 
         public DateTimeStamp(ParameterCollection parameters, DateTime date)
             : base(Property.DateTimeStamp, parameters)

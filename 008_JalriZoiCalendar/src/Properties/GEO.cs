@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text;
 
 namespace JalriZo.iCalendar.Properties
@@ -9,8 +10,8 @@ namespace JalriZo.iCalendar.Properties
 		private float _longitude;
 
 		public GEO(ParameterCollection parameters, string parameterValue) : this(parameters,
-			Convert.ToSingle(parameterValue.Substring(0,parameterValue.IndexOf(';'))),
-			Convert.ToSingle(parameterValue.Substring(parameterValue.IndexOf(';')+1)))
+			Convert.ToSingle(parameterValue.Substring(0,parameterValue.IndexOf(';')), CultureInfo.InvariantCulture),
+			Convert.ToSingle(parameterValue.Substring(parameterValue.IndexOf(';')+1), CultureInfo.InvariantCulture))
 		{
 		}
 
@@ -36,7 +37,7 @@ namespace JalriZo.iCalendar.Properties
 		public override string Value
 		{
 			get{
-				return string.Format("{0};{1}",_lattitude,_longitude);}
+				return string.Format(CultureInfo.InvariantCulture, "{0};{1}",_lattitude,_longitude);}
 		}
 
 		public override string ToRDF()

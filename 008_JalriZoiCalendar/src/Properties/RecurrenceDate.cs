@@ -75,7 +75,7 @@ namespace JalriZo.iCalendar.Properties
 			base.Validate();
 			JalriZo.iCalendar.Parameters.Parameter.ValidateOneOrLess(JalriZo.iCalendar.Parameters.Parameter.ValueDataType,this.Parameters);
 			JalriZo.iCalendar.Parameters.Parameter vdt = this.Parameters.FindParameterByName(JalriZo.iCalendar.Parameters.Parameter.ValueDataType);
-			if(vdt != null && !JalriZo.iCalendar.Parameters.ValueDataType.DateTime.Equals(vdt.Value) && !JalriZo.iCalendar.Parameters.ValueDataType.Date.Equals(vdt.Value))
+			if(vdt != null && !JalriZo.iCalendar.Parameters.ValueDataType.DateTime.Equals(vdt.Value) && !JalriZo.iCalendar.Parameters.ValueDataType.Date.Equals(vdt.Value) && !JalriZo.iCalendar.Parameters.ValueDataType.Period.Equals(vdt.Value))
 				throw new ArgumentOutOfRangeException("Parameter: " + JalriZo.iCalendar.Parameters.Parameter.ValueDataType + " is invalid!");
 			JalriZo.iCalendar.Parameters.Parameter.ValidateOneOrLess(JalriZo.iCalendar.Parameters.Parameter.TZID,this.Parameters);
 		}

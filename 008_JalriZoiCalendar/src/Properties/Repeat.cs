@@ -9,7 +9,7 @@ namespace JalriZo.iCalendar.Properties {
         }
         
         public Repeat(ParameterCollection parameters, int count)
-            : base (Property.Comment, parameters) {
+            : base (Property.Repeat, parameters) {
             _count = count;
         }
 

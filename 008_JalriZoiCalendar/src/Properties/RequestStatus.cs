@@ -1,5 +1,6 @@
 namespace JalriZo.iCalendar.Properties {
     using System;
+    using System.Security;
     using System.Text;
     using JalriZo.iCalendar;
     using JalriZo.iCalendar.Parameters;
@@ -58,15 +59,15 @@ namespace JalriZo.iCalendar.Properties {
         public override String Value {
             get {
                 StringBuilder sb = new StringBuilder();
-                if (_statusCode != String.Empty) {
+                if (!String.IsNullOrEmpty(_statusCode)) {
                     sb.Append(_statusCode);
-                    sb.Append(';');
                 }
-                if (_statusDescription != String.Empty) {
+                if (!String.IsNullOrEmpty(_statusDescription)) {
+                    sb.Append(';');
                     sb.Append(_statusDescription);
-                    sb.Append(';');
                 }
-                if (_exceptionData != String.Empty) {
+                if (!String.IsNullOrEmpty(_exceptionData)) {
+                    sb.Append(';');
                     sb.Append(_exceptionData);
                 }
                 return sb.ToString();
@@ -84,7 +85,7 @@ namespace JalriZo.iCalendar.Properties {
             if (this.Parameters != null) {
                 sb.Append(this.Parameters.ToRDF());
             }
-            sb.Append(Value);
+            sb.Append(SecurityElement.Escape(Value));
             sb.Append(String.Format("</{0}>\n", Name.ToLower()));
             return sb.ToString();
         }

@@ -1,5 +1,6 @@
 namespace JalriZo.iCalendar.Properties {
     using System;
+    using System.Security;
     using System.Text;
 
     public sealed class TimeZoneURL : Property {
@@ -27,7 +28,7 @@ namespace JalriZo.iCalendar.Properties {
             if (this.Parameters != null) {
                 sb.Append (this.Parameters.ToRDF());
             }
-            sb.Append (Value);
+            sb.Append (SecurityElement.Escape(Value));
             sb.Append (string.Format ("</{0}>\n", Name.ToLower()));
             return sb.ToString();
         }

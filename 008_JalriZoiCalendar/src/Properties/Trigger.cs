@@ -8,9 +8,9 @@ namespace JalriZo.iCalendar.Properties {
 
         public Trigger(ParameterCollection parameters, string parameterValue)
             : base (Property.Trigger, parameters) {
-            try {
+            if (parameterValue.IndexOf('P') >= 0) {
                 _duration = DurationFormat.Parse (parameterValue);
-            } catch {
+            } else {
                 _dateTime = DateTimeFormat.Parse (parameterValue);
             }
         }
@@ -47,7 +47,7 @@ namespace JalriZo.iCalendar.Properties {
         {
             base.Validate();
 
-            if (_duration > 0) {
+            if (_dateTime == DateTime.MinValue) {
                 Parameter.ValidateOneOrLess(Parameter.ValueDataType, this.Parameters);
             
                 Parameter p = this.Parameters.FindParameterByName(Parameter.ValueDataType);

@@ -1,5 +1,6 @@
 namespace JalriZo.iCalendar.Properties {
     using System;
+    using System.Security;
     using System.Text;
 
     public sealed class URL : Property {
@@ -27,13 +28,13 @@ namespace JalriZo.iCalendar.Properties {
             if (this.Parameters != null) {
                 sb.Append (this.Parameters.ToRDF());
             }
-            sb.Append (Value);
+            sb.Append (SecurityElement.Escape(Value));
             sb.Append (string.Format ("</{0}>\n", Name.ToLower()));
             return sb.ToString();
         }
 
         public override string ToXML() {
-            return string.Format("<{0}>{1}</{0}>\n", Name.ToLower(), Value);
+            return string.Format("<{0}>{1}</{0}>\n", Name.ToLower(), SecurityElement.Escape(Value));
         }
 
         Uri _uri;
