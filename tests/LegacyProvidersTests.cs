@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
+using Zaldatec.Catalog.ActiveDirectory;
 using Zaldatec.Catalog.Config;
 using Zaldatec.Catalog.Providers;
 using Zaldatec.Catalog.Settings;
@@ -37,6 +38,31 @@ namespace Zaldatec.Catalog.Tests
                 Assert.True(provider.PollSubscriptions(contacts["Alice Smith"], ref watermark, subscriptions[0].SubscriptionId));
                 provider.UnSubscribe(contacts["Alice Smith"], "", subscriptions[0].SubscriptionId);
             }
+        }
+
+        [Fact]
+        public void ExchangeReadsUsersWithoutMailboxWhenAskedAndGroupsWithParenthesesInTheirNames()
+        {
+            StandIn.EnsureLdap();
+            var profile = Profile("ProviderExchange", "LdapServer", "127.0.0.1:10389");
+            profile.SetValue("ProviderExchange", "LdapFilter", "(objectClass=user)");
+            profile.SetValue("ProviderExchange", "SyncUsersWithNoMailbox", true);
+            Assert.Equal(new[] { "Alice Smith", "Bob Jones", "Carol White" },
+                new Exchange2007(new ExchangeSyncSettings(profile), null).GetAllCatalogItems().Select(c => c.FormattedName).OrderBy(n => n));
+
+            profile.SetValue("ProviderExchange", "UseGroup", true);
+            profile.SetValue("ProviderExchange", "IncludedGroups", "CN=Sync Users,OU=Groups,DC=zaldatec,DC=test;CN=Sales (EU),OU=Groups,DC=zaldatec,DC=test");
+            Assert.Equal(new[] { "Alice Smith", "Carol White" },
+                new Exchange2007(new ExchangeSyncSettings(profile), null).GetAllCatalogItems().Select(c => c.FormattedName).OrderBy(n => n));
+        }
+
+        [Fact]
+        public void AdLayerWithoutOrganizationUnitSearchesTheWholeDomain()
+        {
+            StandIn.EnsureLdap();
+            using (ADLayer layer = new ADLayerFactory().Create("127.0.0.1:10389", null, new string[0], "(objectClass=user)"))
+            using (ADSearch users = layer.AllUsers)
+                Assert.Equal(3, users.SearchResult.Count);
         }
 
         [Fact]

@@ -6,6 +6,7 @@ using Xunit;
 using Zaldatec.Catalog.Config;
 using Zaldatec.Catalog.Settings;
 using Zaldatec.Catalog.SyncLib;
+using Zaldatec.Catalog.WebDAV;
 
 namespace Zaldatec.Catalog.Tests
 {
@@ -36,6 +37,17 @@ namespace Zaldatec.Catalog.Tests
                 StandIn.Stored(store, "calendars.json", a => a.Any(i => (string)i["Location"] == "Room 102"));
                 Assert.Contains(File.ReadLines(log), l => l.Contains("\"method\": \"POLL\"") && l.Contains("\"status\": 207"));
             });
+        }
+
+        [Fact]
+        public void SearchWithoutNamedPropertiesReadsThemAll()
+        {
+            using (var webdav = new StandIn("webdav/server.py", "--data", Path.Combine(StandIn.Root, "stubs", "webdav", "mailboxes.json")))
+            {
+                var layer = new WebDAVLayer(new Connection(new Credential(null, null, AuthenticationType.Ntlm)));
+                var items = layer.Search(webdav.Url + "/exchange/alice@zaldatec.test/Calendar", "0-49", "", new string[0]);
+                Assert.Contains(items, i => (string)i.Properties["urn:schemas:httpmail:subject"].Value == "Project review");
+            }
         }
 
         private static void Run(bool subscribe, Action<string, string, string> check)

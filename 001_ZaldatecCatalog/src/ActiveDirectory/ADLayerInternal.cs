@@ -127,14 +127,14 @@ namespace Zaldatec.Catalog.ActiveDirectory
         /// <returns></returns>
         private string AdaptedLDAPFilter(bool pbIncludeUsersWithNoMailbox)
         {
-            // if no need to include non mailbox users, just return the regular filter
-            if (!pbIncludeUsersWithNoMailbox)
+            // if need to include users with no mailbox, just return the regular filter
+            if (pbIncludeUsersWithNoMailbox)
             {
                 return this.LDAPFilter;
             }
 
-            // if need to include users with no mailbox just add the home server name so users with no
-            // mailbox will be scanned and also mailbox users
+            // if no need to include non mailbox users, add the home server name so only users with a
+            // mailbox will be scanned
             // note! not sure if msExchHomeServerName is automatically set when creating a non-mailbox user, but tested on 1 account and it worked
             return "(&" + LDAPFilter + "(msExchHomeServerName=*))";
         }
@@ -480,7 +480,7 @@ namespace Zaldatec.Catalog.ActiveDirectory
                 DirectoryEntry root;
 
                 // if organizational unit is specified, use that as root
-                if (this._OrganizationUnit != "")
+                if (!string.IsNullOrEmpty(this._OrganizationUnit))
                 {
                     root = GetDirectoryEntry(_OrganizationUnit + "," + RootDse.Properties["defaultNamingContext"].Value.ToString());
                 }
@@ -518,7 +518,7 @@ namespace Zaldatec.Catalog.ActiveDirectory
             DirectoryEntry root;
 
             // if organizational unit is specified, use that as root
-            if (this._OrganizationUnit != "")
+            if (!string.IsNullOrEmpty(this._OrganizationUnit))
             {
                 root = GetDirectoryEntry(_OrganizationUnit + "," + RootDse.Properties["defaultNamingContext"].Value.ToString());
             }
@@ -531,7 +531,7 @@ namespace Zaldatec.Catalog.ActiveDirectory
 
             foreach (string adg in adgs)
             {
-                ldapFilter = ldapFilter + "(memberOf=" + adg + ")";
+                ldapFilter = ldapFilter + "(memberOf=" + EscapeLdapFilterValue(adg) + ")";
             }
 
             ldapFilter += ")";
@@ -575,7 +575,7 @@ namespace Zaldatec.Catalog.ActiveDirectory
             DirectoryEntry root;
 
             // if organizational unit is specified, use that as root
-            if (_OrganizationUnit != "")
+            if (!string.IsNullOrEmpty(_OrganizationUnit))
             {
                 root = GetDirectoryEntry(_OrganizationUnit + "," + RootDse.Properties["defaultNamingContext"].Value.ToString());
             }

@@ -48,7 +48,8 @@ namespace Zaldatec.Catalog.ActiveDirectory
         {
             get
             {
-                return _Search.FindAll();
+                if (_SearchResult == null) _SearchResult = _Search.FindAll();
+                return _SearchResult;
             }
         }
 
