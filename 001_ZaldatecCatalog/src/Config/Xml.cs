@@ -55,6 +55,12 @@ namespace Zaldatec.Catalog.Config
                 lock (_sync)
                 {
                     _profileFileChanged -= value;
+                    if (_profileFileChanged == null && _watcher != null)
+                    {
+                        _watcher.Dispose();
+                        _changeTimer.Dispose();
+                        _watcher = null;
+                    }
                 }
             }
         }

@@ -99,7 +99,7 @@ namespace Zaldatec.Catalog.WebDAV
 
 			foreach (DataAccess.IElement temp in elements)
 			{
-				uri = temp.Uri.Substring(temp.Uri.LastIndexOf("/") + 1);
+				uri = temp.Uri.Substring(temp.Uri.LastIndexOf("/") + 1).ToLower();
 				Elements.Remove(uri);
 			}
 		}
@@ -342,20 +342,21 @@ namespace Zaldatec.Catalog.WebDAV
 			IElement temp = sender as IElement;
 			if (temp != null)
 			{
-				if (this.Elements.Contains(temp.Uri))
+				string uri = temp.Uri.Substring(temp.Uri.LastIndexOf("/") + 1).ToLower();
+				if (this.Elements.Contains(uri))
 				{
-					this.Elements.Remove(temp.Uri);
+					this.Elements.Remove(uri);
 				}
 			}
 		}
 
 		void element_Renamed(object sender, ElementRenamedEventArgs e)
 		{
-			if (this.Elements.Contains(e.OldName))
+			if (this.Elements.Contains(e.OldName.ToLower()))
 			{
-				IElement temp = (IElement)this.Elements[e.OldName];
-				this.Elements.Remove(e.OldName);
-				this.Elements.Add(temp.Uri, temp);
+				IElement temp = (IElement)this.Elements[e.OldName.ToLower()];
+				this.Elements.Remove(e.OldName.ToLower());
+				this.Elements.Add(temp.Uri.Substring(temp.Uri.LastIndexOf("/") + 1).ToLower(), temp);
 			}
 
 		}

@@ -109,7 +109,7 @@ namespace Zaldatec.Catalog.WebDAV
             StringBuilder sb=new StringBuilder();
 			NameValueCollection headers;
 
-			if (propertiesToLoad!=null)
+			if (propertiesToLoad!=null && propertiesToLoad.Length>0)
 			{
 				foreach (string prop in propertiesToLoad)
 				{
@@ -676,10 +676,10 @@ namespace Zaldatec.Catalog.WebDAV
 			System.Net.HttpWebRequest request=WebRequest.GetRequestObject(uri, "GET", ConnectionGroup, this.Credential);
 			request.Headers.Add("Translate","f");			
 			
-			Stream responseStream=request.GetResponse().GetResponseStream();
-			
-			while((len=responseStream.Read(buffer, 0, 65536))>0)
-				stream.Write(buffer, 0, len);
+			using (System.Net.WebResponse response=request.GetResponse())
+			using (Stream responseStream=response.GetResponseStream())
+				while((len=responseStream.Read(buffer, 0, 65536))>0)
+					stream.Write(buffer, 0, len);
 		}
 
 		public void Post(string uri, string contentType, params Stream[] streams)
@@ -698,13 +698,12 @@ namespace Zaldatec.Catalog.WebDAV
 
 			request.ContentLength=length;
 
-			requestStream=request.GetRequestStream();
+			using (requestStream=request.GetRequestStream())
+				foreach (Stream s in streams)
+					while((len=s.Read(buffer, 0, 65536))>0)
+						requestStream.Write(buffer, 0, len);
 
-			foreach (Stream s in streams)
-				while((len=s.Read(buffer, 0, 65536))>0)
-					requestStream.Write(buffer, 0, len);
-
-			request.GetResponse();
+			request.GetResponse().Close();
 		}
 
 		public NameValueCollection Options(string uri)

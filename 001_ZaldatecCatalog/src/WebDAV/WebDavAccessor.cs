@@ -175,7 +175,9 @@ namespace Zaldatec.Catalog.WebDAV
 			}
 			catch (Exception ex)
 			{
-				if (Result.IndexOf("500 Internal Server Error") > 0)
+				if (Response != null)
+					Response.Close();
+				if ((ex as WebException)?.Response is HttpWebResponse error && error.StatusCode == HttpStatusCode.InternalServerError)
 					throw new ApplicationException("An internal server error occured, unable to complete request.");
 				Statics.LogDebug("Warning: Exiting Action with an exception: " + ex.Message);
 				throw;
