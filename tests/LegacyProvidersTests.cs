@@ -28,6 +28,7 @@ namespace Zaldatec.Catalog.Tests
                 var subscriptions = new URISubscriptions<SubscriptionUri>();
                 string alice = provider.GetCalendar(contacts["Alice Smith"], DateTime.Today, DateTime.Today.AddDays(7), subscriptions, 60000).ToString();
                 Assert.Equal(1, Count(alice, "SUMMARY:Project review"));
+                Assert.Equal(new[] { 1, 4, 1 }, new[] { "PRIORITY:1", "PRIORITY:5", "PRIORITY:9" }.Select(p => Count(alice, p)));
                 Assert.Equal(3, Count(alice, "RECURRENCE-ID"));
                 Assert.Equal(1, Count(provider.GetCalendar(contacts["Carol White"], DateTime.Today, DateTime.Today.AddDays(7)).ToString(), "SUMMARY:Workshop"));
 
@@ -53,6 +54,7 @@ namespace Zaldatec.Catalog.Tests
             Assert.Equal(1, Count(calendar, "SUMMARY:Project kickoff"));
             Assert.Equal(2, Count(calendar, "SUMMARY:Weekly status"));
             Assert.Equal(4, Count(calendar, "BEGIN:VEVENT"));
+            Assert.Equal(people.Keys.OrderBy(k => k), new Providers.Domino("", "notes", "Domino1/Zaldatec").GetAllCatalogItems().Select(c => c.FormattedName).OrderBy(k => k));
         }
 
         [Fact]

@@ -4,6 +4,7 @@ using System.Linq;
 using Newtonsoft.Json.Linq;
 using Xunit;
 using Zaldatec.Catalog.Config;
+using Zaldatec.Catalog.Providers;
 using Zaldatec.Catalog.Settings;
 using Zaldatec.Catalog.SyncLib;
 
@@ -37,6 +38,33 @@ namespace Zaldatec.Catalog.Tests
                 Assert.Contains(File.ReadLines(log), l => l.Contains("\"method\": \"POLL\"") && l.Contains("\"status\": 207"));
             });
         }
+
+        [Fact]
+        public void WebDavCalendarMapsSensitivityAndPriority()
+        {
+            StandIn.EnsureLdap();
+            string dir = StandIn.TempDir(), data = Path.Combine(dir, "mailboxes.json");
+            var mailboxes = JObject.Parse(File.ReadAllText(Path.Combine(StandIn.Root, "stubs", "webdav", "mailboxes.json")));
+            var appointments = mailboxes["mailboxes"]["alice@zaldatec.test"]["appointments"];
+            appointments[1]["sensitivity"] = 3;
+            appointments[2]["sensitivity"] = 2;
+            appointments[2]["priority"] = -1;
+            File.WriteAllText(data, mailboxes.ToString());
+            using (var webdav = new StandIn("webdav/server.py", "--data", data))
+            {
+                var profile = new Xml(Path.Combine(dir, "Exchange2003.xml"));
+                profile.SetValue("ProviderExchange", "LdapServer", "127.0.0.1:10389");
+                profile.SetValue("ProviderExchange", "AlternativeURIEnabled", true);
+                profile.SetValue("ProviderExchange", "AlternativeURI", webdav.Url + "/exchange/");
+                var provider = new Exchange(new ExchangeSyncSettings(profile), null);
+
+                string calendar = provider.GetCalendar(provider.GetAllCatalogItems().Single(c => c.FormattedName == "Alice Smith"), DateTime.Today, DateTime.Today.AddDays(10)).ToString();
+                Assert.Equal(new[] { "CLASS:CONFIDENTIAL", "CLASS:PRIVATE", "CLASS:PUBLIC" }, Lines(calendar, "CLASS:"));
+                Assert.Equal(new[] { "PRIORITY:1", "PRIORITY:5", "PRIORITY:9" }, Lines(calendar, "PRIORITY:"));
+            }
+        }
+
+        private static string[] Lines(string text, string start) => text.Split('\n').Select(l => l.Trim()).Where(l => l.StartsWith(start)).OrderBy(l => l, StringComparer.Ordinal).ToArray();
 
         private static void Run(bool subscribe, Action<string, string, string> check)
         {

@@ -21,6 +21,7 @@ namespace Zaldatec.Catalog.Providers
         {
             _userName = UserName;
             _password = Password;
+            dominoSettings = new Settings.DominoSyncSettings();
             dominoSettings._dominoHost = dominoHost;
         }
 

@@ -733,8 +733,10 @@ namespace Zaldatec.Catalog.Providers
                             break;
 
                         case ExchangeCalendarProperties.Priority:
+                            // Low, Normal, High (-1, 0, 1)
+                            int PriorityValue = int.Parse(Prop.Value.ToString());
                             Props.Add(new JalriZo.iCalendar.Properties.Priority(new ParameterCollection(),
-                                 int.Parse(Prop.Value.ToString())));
+                                 PriorityValue > 0 ? JalriZo.iCalendar.Properties.Priority.Hign : PriorityValue < 0 ? JalriZo.iCalendar.Properties.Priority.Low : JalriZo.iCalendar.Properties.Priority.Medium));
 
                             break;
 
@@ -790,8 +792,9 @@ namespace Zaldatec.Catalog.Providers
                             break;
                         case ExchangeCalendarProperties.Sensitivity:
                             SensitivityValue = int.Parse(Prop.Value.ToString());
+                            // Normal, Personal, Private, Confidential (0-3): PUBLIC, PRIVATE, PRIVATE, CONFIDENTIAL
                             Props.Add(new JalriZo.iCalendar.Properties.Classification(new ParameterCollection(),
-                                 EnumEx.GetValues(typeof(ExchangeSensitivityValues))[SensitivityValue].ToString()));
+                                 EnumEx.GetValues(typeof(ExchangeSensitivityValues))[(SensitivityValue + 1) / 2].ToString()));
                             break;
                     }
                 }

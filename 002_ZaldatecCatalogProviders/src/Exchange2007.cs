@@ -83,11 +83,11 @@ namespace Zaldatec.Catalog.Providers {
 			try
 			{
 
-				#region accept self-signed certs
+				#region accept only certs that validate
 
 				ServicePointManager.ServerCertificateValidationCallback = delegate(Object obj, X509Certificate certificate, X509Chain chain, SslPolicyErrors errors)
 				{
-					return true;
+					return errors == SslPolicyErrors.None;
 				};
 				#endregion
 
@@ -155,11 +155,11 @@ namespace Zaldatec.Catalog.Providers {
 			try
 			{
 
-				#region accept self-signed certs
+				#region accept only certs that validate
 
 				ServicePointManager.ServerCertificateValidationCallback = delegate(Object obj, X509Certificate certificate, X509Chain chain, SslPolicyErrors errors)
 				{
-					return true;
+					return errors == SslPolicyErrors.None;
 				};
 				#endregion
 
@@ -618,7 +618,7 @@ namespace Zaldatec.Catalog.Providers {
 					}
 				}
 
-				Priority priorityProperty = new Priority(new JalriZo.iCalendar.ParameterCollection(), (int)calendarItemType.Importance);
+				Priority priorityProperty = new Priority(new JalriZo.iCalendar.ParameterCollection(), calendarItemType.Importance == ImportanceChoicesType.High ? Priority.Hign : calendarItemType.Importance == ImportanceChoicesType.Low ? Priority.Low : Priority.Medium);
 				properties.Add(priorityProperty);
 
 				if (calendarItemType.Body == null)

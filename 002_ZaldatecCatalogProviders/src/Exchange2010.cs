@@ -80,9 +80,9 @@ namespace Zaldatec.Catalog.Providers
 
         private NetworkCredential CreateCredentials()
         {
-            // accept self-signed certs
+            // accept only certs that validate
             ServicePointManager.ServerCertificateValidationCallback =
-                delegate (object obj, X509Certificate certificate, X509Chain chain, SslPolicyErrors errors) { return true; };
+                delegate (object obj, X509Certificate certificate, X509Chain chain, SslPolicyErrors errors) { return errors == SslPolicyErrors.None; };
 
             if (_authentication == AuthenticationMethod.Integrated)
             {

@@ -83,18 +83,19 @@ namespace Zaldatec.Catalog.Providers
             AuthenticationContext authContext = new AuthenticationContext(WinLoginUrl + "/" + _settings.CompanyDomain + "/oauth2/authorize", false);
 
             // load cert .pfx from
-            X509Certificate2 cert = new X509Certificate2(
+            using (X509Certificate2 cert = new X509Certificate2(
                 System.IO.Path.Combine(System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "cert", "dataSyncCert.pfx"),
                 "CERTIFICATE_PASSWORD_PLACEHOLDER",
                 X509KeyStorageFlags.MachineKeySet
-                );
+                ))
+            {
+                // create JWT from cert
+                IClientAssertionCertificate cac = new RsaClientAssertionCertificate(_settings.ApplicationId, cert);
 
-            // create JWT from cert
-            IClientAssertionCertificate cac = new RsaClientAssertionCertificate(_settings.ApplicationId, cert);
+                AuthenticationResult result = authContext.AcquireTokenAsync(loginInstanceUrl, cac).Result;
 
-            AuthenticationResult result = authContext.AcquireTokenAsync(loginInstanceUrl, cac).Result;
-
-            return result.AccessToken;
+                return result.AccessToken;
+            }
         }
 
         private string GetResponseAsync(string requestString, string loginInstanceUrl)

@@ -236,7 +236,9 @@ namespace Zaldatec.Catalog.Providers {
                 GroupwareTypeLibrary.MessageList gwCalMsgs = gwAccounts.Calendar.FindMessages(lsCalendarFilter);
                 int liNrOfCalendarEntries = 0;
                 foreach (GroupwareTypeLibrary.Message gwmsg in gwCalMsgs) {
-                    resICal.Components.Add(ConvertToVEvent((GroupwareTypeLibrary.Appointment6)gwmsg));
+                    JalriZo.iCalendar.Components.VEvent resVEvent = ConvertToVEvent((GroupwareTypeLibrary.Appointment6)gwmsg);
+                    if (resVEvent == null) continue;
+                    resICal.Components.Add(resVEvent);
                     liNrOfCalendarEntries++;
                 }
                 //add PCU helper property so that subscription engine can decide based on calendar owner which synced cal element to update.
@@ -284,7 +286,7 @@ namespace Zaldatec.Catalog.Providers {
                 if (groupwiseSettings._debug) Statics.Log("DEBUG:Ending convert to vEvent", System.Diagnostics.EventLogEntryType.Information);
                 return resVEvent;
             } catch(Exception e) {
-                if (groupwiseSettings._debug) Statics.Log("DEBUG:Ending convert to vEvent with error:" + e.ToString(), System.Diagnostics.EventLogEntryType.Information);
+                Statics.Log("ERROR:Converting appointment to vEvent" + e.ToString(), System.Diagnostics.EventLogEntryType.Error);
                 return null;
             }
         }

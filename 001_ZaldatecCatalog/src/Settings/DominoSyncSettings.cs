@@ -11,6 +11,10 @@ namespace Zaldatec.Catalog.Settings
 
         public string _dominoHost;
 
+        public DominoSyncSettings()
+        {
+        }
+
         public DominoSyncSettings(Profile profile)
         {
             LoadBaseSettings(profile);

@@ -75,6 +75,10 @@ namespace Zaldatec.Catalog.Providers.Ews2010
             {
                 request.SyncState = responseMessage.SyncState;
                 responseMessage = ExecAndValidate(request, "GetSyncFolderItemsChanges");
+                if (responseMessage.Changes.Items == null)
+                {
+                    continue;
+                }
 
                 items = items.Concat(responseMessage.Changes.ItemsElementName.Zip(
                             responseMessage.Changes.Items, (x1, x2) => new Tuple<ItemsChoiceType2, object>(x1, x2)));
