@@ -36,6 +36,27 @@ namespace Zaldatec.Catalog.Tests
         }
 
         [Fact]
+        public void Exchange2007ChangeAfterTheDailyFullSyncIsStillSent()
+        {
+            string fullSyncTime = DateTime.Now.AddSeconds(10).ToString("HH:mm:ss"); // lands in one of the changed data syncs, which take some 4 s each, 0.1 s apart
+            Exchange2007(true, (store, data) =>
+            {
+                Func<string, int> sent = request => File.ReadAllLines(Path.Combine(store, "requests.log")).Count(line => line.Contains(request));
+                StandIn.Stored(store, "contacts.json", a => sent("contacts/upload") >= 2);
+                int calendarUploads = sent("calendars/upload");
+                StandIn.Stored(store, "calendars.json", a => sent("calendars/upload") > calendarUploads);
+                File.WriteAllText(data, File.ReadAllText(data).Replace("\"Project review\"", "\"Project review moved\""));
+                StandIn.Stored(store, "calendars.json", a => a.Any(i => (string)i["Subject"] == "Project review moved"));
+            }, profile =>
+            {
+                profile.SetValue("Service", "TimerInterval", 100);
+                profile.SetValue("Service", "CalendarDelay", 1000);
+                profile.SetValue("Service", "ContactSyncTime", fullSyncTime);
+                profile.SetValue("Service", "CatalogDataInterval", 1000);
+            });
+        }
+
+        [Fact]
         public void DominoProfileSendsPeopleAndTheirCalendars()
         {
             Domino(false, (store, data) =>
@@ -86,7 +107,7 @@ namespace Zaldatec.Catalog.Tests
             });
         }
 
-        private static void Exchange2007(bool subscribe, Action<string, string> check)
+        private static void Exchange2007(bool subscribe, Action<string, string> check, Action<Xml> configure = null)
         {
             StandIn.EnsureLdap();
             string dir = StandIn.TempDir(), data = Path.Combine(dir, "mailboxes.json");
@@ -105,6 +126,7 @@ namespace Zaldatec.Catalog.Tests
                     profile.SetValue("Service", "ExcludeTentativeItems", true);
                     profile.SetValue("Service", "LocationReplaceEnabled", true);
                     profile.SetValue("Service", "LocationReplaceText", "Office");
+                    configure?.Invoke(profile);
                 }, store => check(store, data));
             }
         }

@@ -36,7 +36,7 @@ namespace Zaldatec.Catalog.SyncLib
         private bool _isGatheringData;
         private int _runningWorkerThreads;      
         private bool _isBusy;
-        private bool _isExportChangedDataThreadRunning;
+        private volatile bool _isExportChangedDataThreadRunning;
 
         private bool _isStopping;
 
@@ -120,8 +120,15 @@ namespace Zaldatec.Catalog.SyncLib
             }
             finally
             {
-                this.isBusy = false;
-                this.WorkLoopThread = null;
+                lock (this) // an export may have found this thread ending: its data gets a new loop
+                {
+                    this.WorkLoopThread = null;
+                    this.isBusy = (_isGatheringData || this.queue.Count > 0) && !this.IsStopping;
+                    if (this.isBusy)
+                    {
+                        EnsureWorkLoopThreadRunning(workerState);
+                    }
+                }
             }
         }
 
@@ -379,9 +386,14 @@ namespace Zaldatec.Catalog.SyncLib
 
             if (isBusy)
             {
-                if (this._isExportChangedDataThreadRunning)
+                if (this._isExportChangedDataThreadRunning && !this._stopChangedDataExport)
                 {
                     this._stopChangedDataExport = true;
+                    while (this._isExportChangedDataThreadRunning)
+                    {
+                        Thread.Sleep(100);
+                    }
+                    this._stopChangedDataExport = false;
                 }
                 else
                 {
@@ -860,10 +872,9 @@ namespace Zaldatec.Catalog.SyncLib
 
             Console.WriteLine("Trying to send data...");
 
-            ICalendarService calendarService = this._calendarServiceFactory.Create(settings, logger);
-
             try
             {
+                ICalendarService calendarService = this._calendarServiceFactory.Create(settings, logger);
                 if (item is FullCalendarSyncWorkItem)
                 {
                     calendarService.SendCalData(((FullCalendarSyncWorkItem)item).Data);
