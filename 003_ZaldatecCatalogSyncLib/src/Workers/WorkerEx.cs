@@ -199,6 +199,10 @@ namespace Zaldatec.Catalog.SyncLib.Workers
             try
             {
                 _activeFullSyncWorker = _syncWorkerFactory.Create();
+                while (_activeCalendarSyncWorker != null)
+                {
+                    Thread.Sleep(500);
+                }
                 workerState.SyncState = _activeFullSyncWorker.FullSync(workerState.SyncState);
                 _activeFullSyncWorker = null;
                 _lastFullSyncTime = DateTime.Now;
@@ -234,8 +238,13 @@ namespace Zaldatec.Catalog.SyncLib.Workers
 
         private void UpdateTimer(int timerInterval)
         {
+            Timer timer = _mainTimer;
+            if (timer == null)
+            {
+                return;
+            }
             _logger.LogDebug(string.Format("tmr.Change({0},) called, next invocation is at {1}", timerInterval, DateTime.Now.AddMilliseconds(timerInterval).ToLongTimeString()));
-            _mainTimer.Change(timerInterval, timerInterval);
+            timer.Change(timerInterval, timerInterval);
         }
     }
 }
