@@ -98,6 +98,29 @@ namespace Zaldatec.Catalog.Tests
         }
 
         [Fact]
+        public void StoppingOneOfTwoWorkersLeavesTheOtherSyncing()
+        {
+            WriteProfile("Exchange2010", _catalog);
+            WriteProfile("Second", _catalog);
+            var profiles = new ProfilesManager(Path.Combine(_dir, "profiles.config"), "");
+            IWorker[] workers = new[] { "Exchange2010", "Second" }.Select(name =>
+            {
+                var settings = new SyncSettings(profiles.GetProfile(name));
+                settings.Load();
+                return new WorkerFactory().Create(settings);
+            }).ToArray();
+            Array.ForEach(workers, w => w.start());
+            try
+            {
+                WaitFor(() => Sent("catalog", "calendars/upload"), 2);
+                workers[1].stop();
+                int syncs = EwsSent("SyncFolderItems");
+                WaitFor(() => EwsSent("SyncFolderItems"), syncs + 2);
+            }
+            finally { workers[0].stop(); }
+        }
+
+        [Fact]
         public void RefusedLoginUploadsNothingAndIsRetriedAtTheNextRun()
         {
             Start("WebServicePassword", "wrong");

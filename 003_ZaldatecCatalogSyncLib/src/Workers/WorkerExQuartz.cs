@@ -215,8 +215,12 @@ namespace Zaldatec.Catalog.SyncLib.Workers
             _syncWorker?.AbortSync();
 
             IScheduler sched = _schedFact.GetScheduler().Result;
-            sched.DeleteJobs(sched.GetJobKeys(GroupMatcher<JobKey>.AnyGroup()).Result.ToArray()).Wait();
-            sched.Shutdown(false).Wait();
+            sched.ListenerManager.RemoveJobListener("JobListener" + _workerId);
+            sched.DeleteJobs(sched.GetJobKeys(GroupMatcher<JobKey>.GroupEquals(_workerId)).Result.ToArray()).Wait();
+            if (sched.GetJobKeys(GroupMatcher<JobKey>.AnyGroup()).Result.Count == 0)
+            {
+                sched.Shutdown(false).Wait();
+            }
         }
     }
 
