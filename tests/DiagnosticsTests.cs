@@ -66,6 +66,18 @@ namespace Zaldatec.Catalog.Tests
         }
 
         [Fact]
+        public void LegacyProfileWhoseCatalogLoginIsRefusedReportsTheContactsNotSent()
+        {
+            SyncSettings settings = Settings("Exchange2007");
+            new Xml(Path.Combine(_dir, "Exchange2007.xml")).SetValue("Service", "WebServicePassword", "wrong");
+            settings.Load();
+
+            string sent = Run(true, settings);
+            Assert.Contains("Failed to send contacts", sent);
+            Assert.DoesNotContain("Contacts successfully sent", sent);
+        }
+
+        [Fact]
         public void LegacyProfileWhoseEwsDoesNotAnswerReportsTheError()
         {
             SyncSettings settings = Settings("Exchange2007");

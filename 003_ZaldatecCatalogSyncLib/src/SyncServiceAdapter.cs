@@ -73,13 +73,14 @@ namespace Zaldatec.Catalog.SyncLib
                 {
                     if (!d.Success)
                     {
-                        _logger.Log("CalendarService: Failed to send contacts: " + Environment.NewLine + d.ErrorMessage, EventLogEntryType.Error, false);
+                        throw new RestApiConnectorException(d.ErrorMessage);
                     }
                 }).Execute();
             }
             catch (Exception e)
             {
                 _logger.Log("CalendarService: Failed to send contacts: " + Environment.NewLine + e.ToString(), EventLogEntryType.Error, false);
+                throw;
             }
 
             _logger.Log("Contacts sent OK", EventLogEntryType.Information, true);
