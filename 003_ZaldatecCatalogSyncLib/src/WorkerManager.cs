@@ -88,8 +88,9 @@ namespace Zaldatec.Catalog.SyncLib
                 }
                 _workers.Clear();
             }
-            catch
+            catch (Exception e)
             {
+                _logger.LogError("Exception occured while stopping service: " + e.ToString());
             }
         }
 
