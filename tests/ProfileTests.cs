@@ -51,7 +51,7 @@ namespace Zaldatec.Catalog.Tests
         [Fact]
         public void SyncSettingsLoadTheExampleProfile()
         {
-            var manager = new ProfilesManager(Path.Combine(StandIn.Root, "009_ZaldatecCatalogSyncService", "profiles.config"), "");
+            var manager = new ProfilesManager(Path.Combine(StandIn.Root, "Zaldatec.Catalog.SyncService", "profiles.config"), "");
             var settings = new SyncSettings(manager.GetProfile("Exchange2010"));
 
             settings.Load();

@@ -142,7 +142,7 @@ namespace Zaldatec.Catalog.Tests
         private void WriteProfile(string name, StandIn catalog, params string[] service)
         {
             var profile = new Xml(Path.Combine(_dir, name + ".xml"));
-            File.Copy(Path.Combine(StandIn.Root, "009_ZaldatecCatalogSyncService", "Exchange2010.xml"), profile.Name);
+            File.Copy(Path.Combine(StandIn.Root, "Zaldatec.Catalog.SyncService", "Exchange2010.xml"), profile.Name);
             profile.SetValue("Service", "CalendarServiceUrl", catalog.Url);
             profile.SetValue("Service", "AuthServiceUrl", catalog.Url + "/auth/LogIn");
             profile.SetValue("Service", "TimerInterval", 1000);
