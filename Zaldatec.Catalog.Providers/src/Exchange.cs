@@ -122,9 +122,9 @@ namespace Zaldatec.Catalog.Providers
         public override adGroups GetAllGroupItems()
         {
             adGroups Result = new adGroups();
-            foreach (var of in this.CreateActiveDirectoryLayers())
-                using (of)
-                    using (ADSearch AllGroups = of.AllGroups)
+            foreach (var adLayer in this.CreateActiveDirectoryLayers())
+                using (adLayer)
+                    using (ADSearch AllGroups = adLayer.AllGroups)
                         using (SearchResultCollection coll = AllGroups.SearchResult)
                             foreach (SearchResult result in coll)
                                 try
@@ -149,14 +149,14 @@ namespace Zaldatec.Catalog.Providers
             var adLayers = CreateActiveDirectoryLayers();
             Statics.Log($"Using LDAPFilter: '{exchangeSettings._ldapFilter}'.", EventLogEntryType.Information, true);
 
-            foreach (var of in adLayers)
-                using (of)
+            foreach (var adLayer in adLayers)
+                using (adLayer)
                     
                     if (Convert.ToBoolean(exchangeSettings._useGroup))
                     {
                         string[] sGroups = exchangeSettings._includedGroups;
 
-                        using (ADSearch Persons = exchangeSettings._SyncUsersWithNoMailbox ? of.AllUsersInGroup(sGroups) : of.AllMailEnabledUsersInGroup(sGroups))
+                        using (ADSearch Persons = exchangeSettings._SyncUsersWithNoMailbox ? adLayer.AllUsersInGroup(sGroups) : adLayer.AllMailEnabledUsersInGroup(sGroups))
                             using (SearchResultCollection coll = Persons.SearchResult)
                             {
                                 if (exchangeSettings._alternativeURIEnabled)
@@ -165,7 +165,7 @@ namespace Zaldatec.Catalog.Providers
                                 }
                                 else
                                 {
-                                    Statics.Log($"Default SMTP domain: '{of.DefaultSMTPDomain.ToLower()}'. This domain is searched for in users email adresses to determine mailbox. First matching email found is used to access mailbox.", EventLogEntryType.Information, true);
+                                    Statics.Log($"Default SMTP domain: '{adLayer.DefaultSMTPDomain.ToLower()}'. This domain is searched for in users email adresses to determine mailbox. First matching email found is used to access mailbox.", EventLogEntryType.Information, true);
                                 }
 
                                 foreach (SearchResult result in coll)
@@ -185,7 +185,7 @@ namespace Zaldatec.Catalog.Providers
                     }
                     else
                     {
-                        using (ADSearch Persons = exchangeSettings._SyncUsersWithNoMailbox && !exchangeSettings.SyncContactsOnly ? of.AllUsers : of.AllMailEnabledUsers)
+                        using (ADSearch Persons = exchangeSettings._SyncUsersWithNoMailbox && !exchangeSettings.SyncContactsOnly ? adLayer.AllUsers : adLayer.AllMailEnabledUsers)
                             using (SearchResultCollection coll = Persons.SearchResult)
                             {
                                 if (exchangeSettings._alternativeURIEnabled)
@@ -194,7 +194,7 @@ namespace Zaldatec.Catalog.Providers
                                 }
                                 else
                                 {
-                                    Statics.Log($"Default SMTP domain: '{of.DefaultSMTPDomain.ToLower()}'. This domain is searched for in users email adresses to determine mailbox. First matching email found is used to access mailbox.", EventLogEntryType.Information, true);
+                                    Statics.Log($"Default SMTP domain: '{adLayer.DefaultSMTPDomain.ToLower()}'. This domain is searched for in users email adresses to determine mailbox. First matching email found is used to access mailbox.", EventLogEntryType.Information, true);
                                 }
 
                                 foreach (SearchResult result in coll)
