@@ -298,8 +298,8 @@ namespace Zaldatec.Catalog.Providers
                 curDoc = notesDocuments.GetFirstDocument();
                 while (curDoc != null)
                 {
-                    string overi = curDoc.GetFirstItem("$Name").Text.ToLower();
-                    string formattedName = overi.Replace("cn=", "");
+                    string canonicalName = curDoc.GetFirstItem("$Name").Text.ToLower();
+                    string formattedName = canonicalName.Replace("cn=", "");
                     formattedName = formattedName.Split('/')[0];
                     vCard foundCard = vcardList.Find(record => record.FormattedName.ToLower().Equals(formattedName));
                     if (foundCard != null)
