@@ -121,15 +121,15 @@ namespace Zaldatec.Catalog.Providers.Ews2010
         private IEnumerable<CalendarItemType> LoadAdditionalCalendarItemPropertiesForPublicEvents(
             ExchangeServiceBinding binding, IEnumerable<CalendarItemType> items)
         {
-            var eventsWithoutSensitivitySetOrNormal = items.Where(x => x.SensitivitySpecified && x.Sensitivity != SensitivityChoicesType.Normal);
+            var nonPublicItems = items.Where(x => x.SensitivitySpecified && x.Sensitivity != SensitivityChoicesType.Normal);
             var itemsWithSensitivitySetToNormal = items.Where(x => !x.SensitivitySpecified || x.Sensitivity == SensitivityChoicesType.Normal);
 
             var properties = requiredProperties.Concat(additionalProperties);
 
             var requestHelper = new GetItemRequestHelper(binding, properties.Cast<BasePathToElementType>());
-            var eventsWithSensitiveItemsIds = itemsWithSensitivitySetToNormal.Select(x => x.ItemId).ToArray();
+            var publicItemIds = itemsWithSensitivitySetToNormal.Select(x => x.ItemId).ToArray();
 
-            IEnumerable<CalendarItemType> itemsWithAdditionalProperties = requestHelper.GetItemsSkipErrors<CalendarItemType>(eventsWithSensitiveItemsIds);
+            IEnumerable<CalendarItemType> itemsWithAdditionalProperties = requestHelper.GetItemsSkipErrors<CalendarItemType>(publicItemIds);
 
             var itemsWithAdditionalPropertiesIds = new List<ItemIdType>(itemsWithAdditionalProperties.Select(x => x.ItemId));
 
@@ -145,7 +145,7 @@ namespace Zaldatec.Catalog.Providers.Ews2010
                 };
             }
 
-            return eventsWithoutSensitivitySetOrNormal.Concat(itemsWithAdditionalProperties).Concat(notLoadedItems);
+            return nonPublicItems.Concat(itemsWithAdditionalProperties).Concat(notLoadedItems);
         }
 
         private void CreateCalendarSubscription(EwsSubscription subscription)
