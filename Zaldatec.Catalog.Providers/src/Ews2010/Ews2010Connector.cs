@@ -49,8 +49,7 @@ namespace Zaldatec.Catalog.Providers.Ews2010
 
         public IEnumerable<CalendarItemModificationInfo> GetSubscriptionEvents(IEwsSubscription subscription)
         {
-            UnwrapSubscription(subscription, "GetSubscriptionEvents");
-            return GetCalendarChanges(subscription as EwsSubscription);
+            return GetCalendarChanges(UnwrapSubscription(subscription, "GetSubscriptionEvents"));
         }
 
         private IEnumerable<CalendarItemModificationInfo> GetCalendarChanges(EwsSubscription ewsSubscription)
