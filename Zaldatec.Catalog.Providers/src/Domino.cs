@@ -177,7 +177,6 @@ namespace Zaldatec.Catalog.Providers
         /// <param name="VCard">the vCard of the user whose calendar is to be read</param>
         public string GetNotesCalendar(vCard VCard)
         {
-            JalriZo.iCalendar.Calendar lc = new JalriZo.iCalendar.Calendar(new JalriZo.iCalendar.Properties.PropertyCollection(), new JalriZo.iCalendar.Components.ComponentCollection());
             return GetCalendar(VCard, DateTime.Now, DateTime.Now).ToString();
         }
 

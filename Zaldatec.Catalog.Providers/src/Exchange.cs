@@ -20,7 +20,6 @@ namespace Zaldatec.Catalog.Providers
     {
         // Sync settings used when accessing AD and Exchange
         protected ExchangeSyncSettings exchangeSettings;
-        private readonly Statics.ILogger logger;
 
         public string[] ExchangeFolderTypeNames =
              new string[] {"urn:schemas:httpmail:calendar",
@@ -280,7 +279,6 @@ namespace Zaldatec.Catalog.Providers
         protected static vCard CreatevCard(SearchResult result, bool excludeCountryCode)
         {
             vCard Result = new vCard() { Values = new Dictionary<string, object>() };
-            var _logger = Statics.GetLogger();
             ResultPropertyCollection Coll = result.Properties;
             vCard.vAddress Address = new vCard.vAddress();
             string telno = "";

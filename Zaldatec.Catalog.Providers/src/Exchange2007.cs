@@ -390,8 +390,6 @@ namespace Zaldatec.Catalog.Providers {
 			iRequest.ItemIds = new BaseItemIdType[1];
 			iRequest.ItemIds[0] = meeting.ItemId;
 
-			String temp = "";
-
 			// submit the request
 
 			CalendarItemType calendarItemRequested = null;
@@ -432,7 +430,6 @@ namespace Zaldatec.Catalog.Providers {
 			// assign the query constraints
 			iRequest.ItemIds = itemIDs.ToArray();
 
-			string temp = "";
 			List<CalendarItemType> calendarItemCollection = new List<CalendarItemType>();
 
 			// submit the request

@@ -29,8 +29,6 @@ namespace Zaldatec.Catalog.Providers.Ews2010
 
         public FindItemType CreateFindItemRequest(string email)
         {
-            var logger = Statics.GetLogger();
-
             var folders = searchFolders
                 .Select(x => new DistinguishedFolderIdType() { Id = x, Mailbox = new EmailAddressType() { EmailAddress = email } }).ToArray();
 
