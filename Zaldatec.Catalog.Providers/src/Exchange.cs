@@ -562,8 +562,8 @@ namespace Zaldatec.Catalog.Providers
                 {
                     WebDAVLayer WebDAV = CreateWebDAVLayer();
 
-                    string Conditions = $"(\"{ExchangeCalendarPropertyNames[(int)ExchangeCalendarProperties.InstanceType]}\" = {0}";
-                    Conditions += $" OR \"{ExchangeCalendarPropertyNames[(int)ExchangeCalendarProperties.InstanceType]}\" = {2})";
+                    string Conditions = $"(\"{ExchangeCalendarPropertyNames[(int)ExchangeCalendarProperties.InstanceType]}\" = 0";
+                    Conditions += $" OR \"{ExchangeCalendarPropertyNames[(int)ExchangeCalendarProperties.InstanceType]}\" = 2)";
                     Conditions += $" AND (";
                     Conditions += $" (\"{ExchangeCalendarPropertyNames[(int)ExchangeCalendarProperties.DateStart]}\" >= '{From.ToString("yyyy-MM-dd HH:mm:ss")}'";
                     Conditions += $" AND \"{ExchangeCalendarPropertyNames[(int)ExchangeCalendarProperties.DateStart]}\" <= '{To.ToString("yyyy-MM-dd HH:mm:ss")}')";
@@ -623,8 +623,8 @@ namespace Zaldatec.Catalog.Providers
                 {
                     WebDAVLayer WebDAV = CreateWebDAVLayer();
 
-                    string Conditions = $"(\"{ExchangeCalendarPropertyNames[(int)ExchangeCalendarProperties.InstanceType]}\" = {0}";
-                    Conditions += $" OR \"{ExchangeCalendarPropertyNames[(int)ExchangeCalendarProperties.InstanceType]}\" = {2})";
+                    string Conditions = $"(\"{ExchangeCalendarPropertyNames[(int)ExchangeCalendarProperties.InstanceType]}\" = 0";
+                    Conditions += $" OR \"{ExchangeCalendarPropertyNames[(int)ExchangeCalendarProperties.InstanceType]}\" = 2)";
                     Conditions += $" AND (";
                     Conditions += $" (\"{ExchangeCalendarPropertyNames[(int)ExchangeCalendarProperties.DateStart]}\" >= '{From.ToString("yyyy-MM-dd HH:mm:ss")}'";
                     Conditions += $" AND \"{ExchangeCalendarPropertyNames[(int)ExchangeCalendarProperties.DateStart]}\" <= '{To.ToString("yyyy-MM-dd HH:mm:ss")}')";

@@ -635,7 +635,7 @@ namespace Zaldatec.Catalog.Providers {
 				properties.Add(lastModProp);
 
 				bool isRecurring = calendarItemType.IsRecurring;
-				properties.Add(new JalriZo.iCalendar.Properties.Sequence(new JalriZo.iCalendar.ParameterCollection(), (int)calendarItemType.AppointmentSequenceNumber));
+				properties.Add(new JalriZo.iCalendar.Properties.Sequence(new JalriZo.iCalendar.ParameterCollection(), calendarItemType.AppointmentSequenceNumber));
 				if (calendarItemType.ItemId != null) {
 					properties.Add(new JalriZo.iCalendar.Properties.UniqueIdentifier(new JalriZo.iCalendar.ParameterCollection(), calendarItemType.ItemId.Id.ToString()));
 				}
