@@ -34,13 +34,13 @@ namespace Zaldatec.Catalog.Providers
         public async Task<IEnumerable<AzureAdContact>> GetAllContactsAsync()
         {
             string requestString = $"{WinGraphUrl}/" + _settings.CompanyDomain + $"/users?{GraphVersion}";
-            return JsonConvert.DeserializeObject<AzureContactResponse>(GetResponseAsync(requestString, WinGraphUrl)).AzureAdContacts;
+            return JsonConvert.DeserializeObject<AzureContactResponse>(GetResponse(requestString, WinGraphUrl)).AzureAdContacts;
         }
 
         public async Task<IEnumerable<AzureAdEmail>> GetAllUserMessages(string userId)
         {
             string requestString = $"{OfficeUrl}/api/v2.0/users/{userId}/messages";
-            return JsonConvert.DeserializeObject<AzureAdEmailResponse>(GetResponseAsync(requestString, OfficeUrl)).AzureAdEmails;
+            return JsonConvert.DeserializeObject<AzureAdEmailResponse>(GetResponse(requestString, OfficeUrl)).AzureAdEmails;
         }
 
         public AzureAdCalendarEventResponse GetUserCalendar(string userId, DateTime startDateTime, DateTime endDateTime)
@@ -98,7 +98,7 @@ namespace Zaldatec.Catalog.Providers
             }
         }
 
-        private string GetResponseAsync(string requestString, string loginInstanceUrl)
+        private string GetResponse(string requestString, string loginInstanceUrl)
         {
             var restClient = new RestClient(requestString);
             string accessToken = GetCertAccessToken(loginInstanceUrl);
