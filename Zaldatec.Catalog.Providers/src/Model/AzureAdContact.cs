@@ -37,6 +37,6 @@ namespace Zaldatec.Catalog.Providers.Model
 
         public string Country { get; set; }
 
-        public List<AssignedLicens> AssignedLicenses { get; set; }
+        public List<AssignedLicense> AssignedLicenses { get; set; }
     }
 }

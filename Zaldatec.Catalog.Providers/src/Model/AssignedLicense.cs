@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 namespace Zaldatec.Catalog.Providers.Model
 {
-    public class AssignedLicens
+    public class AssignedLicense
     {
         public List<string> DisabledPlans { get; set; }
 
