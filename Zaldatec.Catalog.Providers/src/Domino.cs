@@ -313,7 +313,7 @@ namespace Zaldatec.Catalog.Providers
             catch (Exception e)
             {
                 Statics.Log("Exception has occured: " + e.ToString(), EventLogEntryType.Error);
-                return new vCards(); ;
+                return new vCards();
             }
             finally
             {

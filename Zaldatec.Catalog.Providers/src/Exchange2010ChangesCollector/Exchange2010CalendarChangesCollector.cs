@@ -22,7 +22,7 @@ namespace Zaldatec.Catalog.Providers.Exchange2010ChangesCollector
         #region IExchange2010CalendarChangesCollector Members
 
         /// <summary>
-        /// Try to subscripe on changes for a given contact and a given subscription.
+        /// Collects the changes of the contact's calendar since the subscription was last read.
         /// </summary>
         /// <returns>A container with collected data.</returns>
         /// <exception cref="Exchange2010ProviderException">If something went wrong.</exception>
