@@ -177,7 +177,6 @@ namespace Zaldatec.Catalog.Providers
         /// <param name="VCard">the vCard of the user whose calendar is to be read</param>
         public string GetNotesCalendar(vCard VCard)
         {
-            JalriZo.iCalendar.Calendar lc = new JalriZo.iCalendar.Calendar(new JalriZo.iCalendar.Properties.PropertyCollection(), new JalriZo.iCalendar.Components.ComponentCollection());
             return GetCalendar(VCard, DateTime.Now, DateTime.Now).ToString();
         }
 
@@ -298,8 +297,8 @@ namespace Zaldatec.Catalog.Providers
                 curDoc = notesDocuments.GetFirstDocument();
                 while (curDoc != null)
                 {
-                    string overi = curDoc.GetFirstItem("$Name").Text.ToLower();
-                    string formattedName = overi.Replace("cn=", "");
+                    string canonicalName = curDoc.GetFirstItem("$Name").Text.ToLower();
+                    string formattedName = canonicalName.Replace("cn=", "");
                     formattedName = formattedName.Split('/')[0];
                     vCard foundCard = vcardList.Find(record => record.FormattedName.ToLower().Equals(formattedName));
                     if (foundCard != null)
@@ -314,7 +313,7 @@ namespace Zaldatec.Catalog.Providers
             catch (Exception e)
             {
                 Statics.Log("Exception has occured: " + e.ToString(), EventLogEntryType.Error);
-                return new vCards(); ;
+                return new vCards();
             }
             finally
             {

@@ -20,7 +20,6 @@ namespace Zaldatec.Catalog.Providers
     {
         // Sync settings used when accessing AD and Exchange
         protected ExchangeSyncSettings exchangeSettings;
-        private readonly Statics.ILogger logger;
 
         public string[] ExchangeFolderTypeNames =
              new string[] {"urn:schemas:httpmail:calendar",
@@ -122,9 +121,9 @@ namespace Zaldatec.Catalog.Providers
         public override adGroups GetAllGroupItems()
         {
             adGroups Result = new adGroups();
-            foreach (var of in this.CreateActiveDirectoryLayers())
-                using (of)
-                    using (ADSearch AllGroups = of.AllGroups)
+            foreach (var adLayer in this.CreateActiveDirectoryLayers())
+                using (adLayer)
+                    using (ADSearch AllGroups = adLayer.AllGroups)
                         using (SearchResultCollection coll = AllGroups.SearchResult)
                             foreach (SearchResult result in coll)
                                 try
@@ -149,14 +148,14 @@ namespace Zaldatec.Catalog.Providers
             var adLayers = CreateActiveDirectoryLayers();
             Statics.Log($"Using LDAPFilter: '{exchangeSettings._ldapFilter}'.", EventLogEntryType.Information, true);
 
-            foreach (var of in adLayers)
-                using (of)
+            foreach (var adLayer in adLayers)
+                using (adLayer)
                     
                     if (Convert.ToBoolean(exchangeSettings._useGroup))
                     {
                         string[] sGroups = exchangeSettings._includedGroups;
 
-                        using (ADSearch Persons = exchangeSettings._SyncUsersWithNoMailbox ? of.AllUsersInGroup(sGroups) : of.AllMailEnabledUsersInGroup(sGroups))
+                        using (ADSearch Persons = exchangeSettings._SyncUsersWithNoMailbox ? adLayer.AllUsersInGroup(sGroups) : adLayer.AllMailEnabledUsersInGroup(sGroups))
                             using (SearchResultCollection coll = Persons.SearchResult)
                             {
                                 if (exchangeSettings._alternativeURIEnabled)
@@ -165,7 +164,7 @@ namespace Zaldatec.Catalog.Providers
                                 }
                                 else
                                 {
-                                    Statics.Log($"Default SMTP domain: '{of.DefaultSMTPDomain.ToLower()}'. This domain is searched for in users email adresses to determine mailbox. First matching email found is used to access mailbox.", EventLogEntryType.Information, true);
+                                    Statics.Log($"Default SMTP domain: '{adLayer.DefaultSMTPDomain.ToLower()}'. This domain is searched for in users email adresses to determine mailbox. First matching email found is used to access mailbox.", EventLogEntryType.Information, true);
                                 }
 
                                 foreach (SearchResult result in coll)
@@ -185,7 +184,7 @@ namespace Zaldatec.Catalog.Providers
                     }
                     else
                     {
-                        using (ADSearch Persons = exchangeSettings._SyncUsersWithNoMailbox && !exchangeSettings.SyncContactsOnly ? of.AllUsers : of.AllMailEnabledUsers)
+                        using (ADSearch Persons = exchangeSettings._SyncUsersWithNoMailbox && !exchangeSettings.SyncContactsOnly ? adLayer.AllUsers : adLayer.AllMailEnabledUsers)
                             using (SearchResultCollection coll = Persons.SearchResult)
                             {
                                 if (exchangeSettings._alternativeURIEnabled)
@@ -194,7 +193,7 @@ namespace Zaldatec.Catalog.Providers
                                 }
                                 else
                                 {
-                                    Statics.Log($"Default SMTP domain: '{of.DefaultSMTPDomain.ToLower()}'. This domain is searched for in users email adresses to determine mailbox. First matching email found is used to access mailbox.", EventLogEntryType.Information, true);
+                                    Statics.Log($"Default SMTP domain: '{adLayer.DefaultSMTPDomain.ToLower()}'. This domain is searched for in users email adresses to determine mailbox. First matching email found is used to access mailbox.", EventLogEntryType.Information, true);
                                 }
 
                                 foreach (SearchResult result in coll)
@@ -280,7 +279,6 @@ namespace Zaldatec.Catalog.Providers
         protected static vCard CreatevCard(SearchResult result, bool excludeCountryCode)
         {
             vCard Result = new vCard() { Values = new Dictionary<string, object>() };
-            var _logger = Statics.GetLogger();
             ResultPropertyCollection Coll = result.Properties;
             vCard.vAddress Address = new vCard.vAddress();
             string telno = "";
@@ -564,8 +562,8 @@ namespace Zaldatec.Catalog.Providers
                 {
                     WebDAVLayer WebDAV = CreateWebDAVLayer();
 
-                    string Conditions = $"(\"{ExchangeCalendarPropertyNames[(int)ExchangeCalendarProperties.InstanceType]}\" = {0}";
-                    Conditions += $" OR \"{ExchangeCalendarPropertyNames[(int)ExchangeCalendarProperties.InstanceType]}\" = {2})";
+                    string Conditions = $"(\"{ExchangeCalendarPropertyNames[(int)ExchangeCalendarProperties.InstanceType]}\" = 0";
+                    Conditions += $" OR \"{ExchangeCalendarPropertyNames[(int)ExchangeCalendarProperties.InstanceType]}\" = 2)";
                     Conditions += $" AND (";
                     Conditions += $" (\"{ExchangeCalendarPropertyNames[(int)ExchangeCalendarProperties.DateStart]}\" >= '{From.ToString("yyyy-MM-dd HH:mm:ss")}'";
                     Conditions += $" AND \"{ExchangeCalendarPropertyNames[(int)ExchangeCalendarProperties.DateStart]}\" <= '{To.ToString("yyyy-MM-dd HH:mm:ss")}')";
@@ -625,8 +623,8 @@ namespace Zaldatec.Catalog.Providers
                 {
                     WebDAVLayer WebDAV = CreateWebDAVLayer();
 
-                    string Conditions = $"(\"{ExchangeCalendarPropertyNames[(int)ExchangeCalendarProperties.InstanceType]}\" = {0}";
-                    Conditions += $" OR \"{ExchangeCalendarPropertyNames[(int)ExchangeCalendarProperties.InstanceType]}\" = {2})";
+                    string Conditions = $"(\"{ExchangeCalendarPropertyNames[(int)ExchangeCalendarProperties.InstanceType]}\" = 0";
+                    Conditions += $" OR \"{ExchangeCalendarPropertyNames[(int)ExchangeCalendarProperties.InstanceType]}\" = 2)";
                     Conditions += $" AND (";
                     Conditions += $" (\"{ExchangeCalendarPropertyNames[(int)ExchangeCalendarProperties.DateStart]}\" >= '{From.ToString("yyyy-MM-dd HH:mm:ss")}'";
                     Conditions += $" AND \"{ExchangeCalendarPropertyNames[(int)ExchangeCalendarProperties.DateStart]}\" <= '{To.ToString("yyyy-MM-dd HH:mm:ss")}')";

@@ -390,8 +390,6 @@ namespace Zaldatec.Catalog.Providers {
 			iRequest.ItemIds = new BaseItemIdType[1];
 			iRequest.ItemIds[0] = meeting.ItemId;
 
-			String temp = "";
-
 			// submit the request
 
 			CalendarItemType calendarItemRequested = null;
@@ -432,7 +430,6 @@ namespace Zaldatec.Catalog.Providers {
 			// assign the query constraints
 			iRequest.ItemIds = itemIDs.ToArray();
 
-			string temp = "";
 			List<CalendarItemType> calendarItemCollection = new List<CalendarItemType>();
 
 			// submit the request
@@ -638,7 +635,7 @@ namespace Zaldatec.Catalog.Providers {
 				properties.Add(lastModProp);
 
 				bool isRecurring = calendarItemType.IsRecurring;
-				properties.Add(new JalriZo.iCalendar.Properties.Sequence(new JalriZo.iCalendar.ParameterCollection(), (int)calendarItemType.AppointmentSequenceNumber));
+				properties.Add(new JalriZo.iCalendar.Properties.Sequence(new JalriZo.iCalendar.ParameterCollection(), calendarItemType.AppointmentSequenceNumber));
 				if (calendarItemType.ItemId != null) {
 					properties.Add(new JalriZo.iCalendar.Properties.UniqueIdentifier(new JalriZo.iCalendar.ParameterCollection(), calendarItemType.ItemId.Id.ToString()));
 				}
