@@ -20,15 +20,14 @@ namespace Zaldatec.Catalog.HelperClasses.Csv
                         .Select(value =>
                         {
                             string trimmed = value.Trim();
-                            string valueEscape = quotationValue;
 
                             return trimmed.Length > 0 &&
-                                   trimmed.Substring(0, valueEscape.Length) == valueEscape &&
-                                   trimmed.Substring(trimmed.Length - valueEscape.Length, valueEscape.Length) ==
-                                   valueEscape
-                                ? trimmed.Substring(valueEscape.Length,
-                                        trimmed.Length - valueEscape.Length - 1)
-                                    .Replace(valueEscape + valueEscape, valueEscape)
+                                   trimmed.Substring(0, quotationValue.Length) == quotationValue &&
+                                   trimmed.Substring(trimmed.Length - quotationValue.Length, quotationValue.Length) ==
+                                   quotationValue
+                                ? trimmed.Substring(quotationValue.Length,
+                                        trimmed.Length - quotationValue.Length - 1)
+                                    .Replace(quotationValue + quotationValue, quotationValue)
                                 : trimmed;
                         }));
         }
