@@ -18,7 +18,6 @@ namespace Zaldatec.Catalog.WebDAV
 		public static string LastSubscriptionID;
 		public static bool LastInterpretedResult;
 		public static int LastPollResult;
-#pragma warning disable CS0169
         private WebDavAccessor()
 		{ 
 			// this class only has STATIC functions
@@ -206,7 +205,6 @@ namespace Zaldatec.Catalog.WebDAV
 			NotifyFalse = 2,
 			NoFolder = 3
 		}
-#pragma warning restore CS0169
         #endregion
     }
 }
