@@ -146,7 +146,7 @@ namespace Zaldatec.Catalog.WebDAV
 
 			foreach (IElement temp in elements)
 			{
-				uri = ((Element)temp).Uri;
+				uri = temp.Uri;
 				uri = uri.Substring(uri.LastIndexOf("/") + 1).ToLower();
 
 				if (destination.Contains(uri))
