@@ -9,13 +9,13 @@ namespace JalriZo.iCalendar.Properties {
         public Created(ParameterCollection parameters, String parameterValue)
             : this(parameters, DateTimeFormat.Parse(parameterValue)) { }
 
-        public Created(ParameterCollection parameters, DateTime datetimeCompleted)
+        public Created(ParameterCollection parameters, DateTime dateTime)
             : base(Property.Created, parameters) 
 		{
-            this._dateTime = datetimeCompleted;
+            this._dateTime = dateTime;
 		}
 
-		public DateTime DateTimeCompleted {
+		public DateTime DateTime {
 			get { return _dateTime;}
 		}
 
