@@ -38,12 +38,12 @@ namespace JalriZo.iCalendar
 
         public void CopyTo(Parameter[] array, int index)
         {
-            ((ICollection)List).CopyTo(array, index);
+            List.CopyTo(array, index);
         }
 
-        public bool IsSynchronized => ((ICollection)List).IsSynchronized;
+        public bool IsSynchronized => List.IsSynchronized;
 
-        public object SyncRoot => ((ICollection)List).SyncRoot;
+        public object SyncRoot => List.SyncRoot;
 
         /// <summary>
         /// Returns the first Parameter whose name matches the given name,

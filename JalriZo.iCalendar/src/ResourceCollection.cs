@@ -92,7 +92,7 @@ namespace JalriZo.iCalendar
 
 		public void CopyTo(string[] array, Int32 index)
 		{
-			((System.Collections.ICollection)this.List).CopyTo(array, index);
+			this.List.CopyTo(array, index);
 		}
 
 		/// <summary>
@@ -101,7 +101,7 @@ namespace JalriZo.iCalendar
 
 		public bool IsSynchronized
 		{
-			get { return ((System.Collections.ICollection)this.List).IsSynchronized; }
+			get { return this.List.IsSynchronized; }
 		}
 
 		/// <summary>
@@ -110,7 +110,7 @@ namespace JalriZo.iCalendar
 
 		public object SyncRoot
 		{
-			get { return ((System.Collections.ICollection)this.List).SyncRoot; }
+			get { return this.List.SyncRoot; }
 		}
 		#endregion
 

@@ -68,7 +68,7 @@ namespace JalriZo.iCalendar
 
 		public void CopyTo(Uri[] array, Int32 index)
 		{
-			((System.Collections.ICollection)this.List).CopyTo(array, index);
+			this.List.CopyTo(array, index);
 		}
 
 		/// <summary>
@@ -77,7 +77,7 @@ namespace JalriZo.iCalendar
 
 		public bool IsSynchronized
 		{
-			get { return ((System.Collections.ICollection)this.List).IsSynchronized; }
+			get { return this.List.IsSynchronized; }
 		}
 
 		/// <summary>
@@ -86,7 +86,7 @@ namespace JalriZo.iCalendar
 
 		public object SyncRoot
 		{
-			get { return ((System.Collections.ICollection)this.List).SyncRoot;}
+			get { return this.List.SyncRoot;}
 		}
 
 		/// <summary>

@@ -64,7 +64,7 @@ namespace JalriZo.iCalendar.Components
 		/// <param name="index">index of the array to start at</param>
 		public virtual void CopyTo(Component[] array, int index)
 		{
-			((ICollection)this.List).CopyTo(array, index);
+			this.List.CopyTo(array, index);
 		}
 
 		/// <summary>
@@ -74,7 +74,7 @@ namespace JalriZo.iCalendar.Components
 		{
 			get
 			{
-				return ((ICollection)(this.List)).IsSynchronized;
+				return this.List.IsSynchronized;
 			}
 		}
 
@@ -85,7 +85,7 @@ namespace JalriZo.iCalendar.Components
 		{
 			get
 			{
-				return ((ICollection)(this.List)).SyncRoot;
+				return this.List.SyncRoot;
 			}
 		}
 

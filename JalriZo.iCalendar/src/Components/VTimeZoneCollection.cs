@@ -39,17 +39,17 @@ namespace JalriZo.iCalendar.Components
 
 		public virtual void CopyTo( VTimeZone[] array, int index ) 
 		{
-			((ICollection)this.List).CopyTo(array, index);
+			this.List.CopyTo(array, index);
 		}
 
 		public virtual bool IsSynchronized 
 		{
-			get { return ((ICollection)this.List).IsSynchronized; }
+			get { return this.List.IsSynchronized; }
 		}
 
 		public virtual object SyncRoot 
 		{
-			get { return ((ICollection)this.List).SyncRoot; }
+			get { return this.List.SyncRoot; }
 		}
 		
 		public virtual VTimeZone FindTimeZoneByTZID( string tzid ) 

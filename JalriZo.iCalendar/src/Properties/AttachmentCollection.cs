@@ -33,12 +33,12 @@ namespace JalriZo.iCalendar.Properties
 
         public void CopyTo(Attachment[] array, int index)
         {
-            ((ICollection)List).CopyTo(array, index);
+            List.CopyTo(array, index);
         }
 
-        public bool IsSynchronized => ((ICollection)List).IsSynchronized;
+        public bool IsSynchronized => List.IsSynchronized;
 
-        public object SyncRoot => ((ICollection)List).SyncRoot;
+        public object SyncRoot => List.SyncRoot;
 
         /// <summary>
         /// Returns the first Attachment whose name matches the given name,

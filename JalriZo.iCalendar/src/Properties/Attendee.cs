@@ -72,17 +72,17 @@ namespace JalriZo.iCalendar.Properties {
 			return List.IndexOf (a);
 		}
 		public void CopyTo(Attendee[] array, int index) {
-			((ICollection)this.List).CopyTo ((array) , index);
+			this.List.CopyTo (array, index);
 		}
 
 		public bool IsSynchronized {
 			get {
-				return ((ICollection)List).IsSynchronized;
+				return List.IsSynchronized;
 			}
 		}
 		public Object SyncRoot {
 			get {
-				return ((ICollection)List).SyncRoot;
+				return List.SyncRoot;
 			}
 		}
 		public virtual Attendee this[int index] {

@@ -54,17 +54,17 @@ namespace JalriZo.iCalendar.Properties {
 			return List.IndexOf (c);
 		}
 		public void CopyTo(Comment[] array, int index) {
-			((System.Collections.ICollection)this.List).CopyTo ((array) , index);
+			this.List.CopyTo (array, index);
 		}
 
 		public bool IsSynchronized {
 			get {
-				return ((System.Collections.ICollection)List).IsSynchronized;
+				return List.IsSynchronized;
 			}
 		}
 		public Object SyncRoot {
 			get {
-				return ((System.Collections.ICollection)List).SyncRoot;
+				return List.SyncRoot;
 			}
 		}
 		public virtual Comment this[int index] {

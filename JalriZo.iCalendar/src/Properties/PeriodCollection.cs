@@ -64,7 +64,7 @@ namespace JalriZo.iCalendar.Properties
 
 		public void CopyTo(Period[] array, Int32 index)
 		{
-			((System.Collections.ICollection)this.List).CopyTo(array, index);
+			this.List.CopyTo(array, index);
 		}
 
 		/// <summary>
@@ -73,7 +73,7 @@ namespace JalriZo.iCalendar.Properties
 
 		public bool IsSynchronized
 		{
-			get { return ((System.Collections.ICollection)this.List).IsSynchronized; }
+			get { return this.List.IsSynchronized; }
 		}
 
 		/// <summary>
@@ -82,7 +82,7 @@ namespace JalriZo.iCalendar.Properties
 
 		public object SyncRoot
 		{
-			get { return ((System.Collections.ICollection)this.List).SyncRoot;}
+			get { return this.List.SyncRoot;}
 		}
 
 		/// <summary>

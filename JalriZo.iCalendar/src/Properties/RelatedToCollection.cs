@@ -6,36 +6,36 @@ namespace JalriZo.iCalendar.Properties {
     public class RelatedToCollection : CollectionBase {
 
         public virtual void Add (RelatedTo r) {
-            this.List.Add ((object) r);
+            this.List.Add (r);
         }
 
         public void Insert (int index, RelatedTo r) {
-            this.List.Insert (index, (object)r);
+            this.List.Insert (index, r);
         }
 
         public virtual void Remove (RelatedTo r) {
-            this.List.Remove ((object)r);
+            this.List.Remove (r);
         }
 
         public bool Contains (RelatedTo r) {
-            return this.List.Contains ((object)r);
+            return this.List.Contains (r);
         }
 
         public int IndexOf(RelatedTo r) {
-            return this.List.IndexOf((object)r);
+            return this.List.IndexOf(r);
         }
 
         public void CopyTo(RelatedTo[] array, int index) {
-            ((System.Collections.ICollection) this.List).CopyTo((System.Array) array, index);
+            this.List.CopyTo(array, index);
         }
 
 
         public bool IsSynchronized {
-            get { return ((System.Collections.ICollection) this.List).IsSynchronized; }
+            get { return this.List.IsSynchronized; }
         }
 
         public object SyncRoot {
-            get { return ((System.Collections.ICollection) this.List).SyncRoot; }
+            get { return this.List.SyncRoot; }
         }
 
         public override string ToString() {

@@ -5,35 +5,35 @@ namespace JalriZo.iCalendar.Properties {
 
     public class RequestStatusCollection : CollectionBase {
         public virtual void Add(RequestStatus r) {
-            this.List.Add ((object) r);
+            this.List.Add (r);
         }
 
         public void Insert(int index, RequestStatus r) {
-            this.List.Insert (index, (object)r);
+            this.List.Insert (index, r);
         }
 
         public virtual void Remove (RequestStatus r) {
-            this.List.Remove ((object)r);
+            this.List.Remove (r);
         }
 
         public bool Contains(RequestStatus r) {
-            return this.List.Contains ((object)r);
+            return this.List.Contains (r);
         }
 
         public int IndexOf(RequestStatus r) {
-            return this.List.IndexOf((object)r);
+            return this.List.IndexOf(r);
         }
 
         public void CopyTo(RequestStatus[] array, int index) {
-            ((System.Collections.ICollection) this.List).CopyTo((System.Array) array, index);
+            this.List.CopyTo(array, index);
         }
 
         public bool IsSynchronized {
-            get { return ((System.Collections.ICollection) this.List).IsSynchronized; }
+            get { return this.List.IsSynchronized; }
         }
 
         public object SyncRoot {
-            get { return ((System.Collections.ICollection) this.List).SyncRoot; }
+            get { return this.List.SyncRoot; }
         }
 
         public RequestStatus FindRequestStatusByValue(string statusValue) {
