@@ -41,10 +41,8 @@ namespace JalriZo.iCalendar
         /// <param name="parameterValue">The parameter value.</param>
         public Recurrence(string parameterValue)
         {
-            string recur = parameterValue;
-
             //parse recur rule parts
-            string[] recurrenceParts = recur.Split(';');
+            string[] recurrenceParts = parameterValue.Split(';');
             _experimentalValues = new Hashtable();
 
             for (int i = 0; i < recurrenceParts.Length; i++)
@@ -60,10 +58,9 @@ namespace JalriZo.iCalendar
                     this._freqType = values;
                 else if(_until.Equals(rPart))
                 {
-                    string value = values;
                     try
                     {
-                        this._dateUntil = DateTimeFormat.Parse(value);
+                        this._dateUntil = DateTimeFormat.Parse(values);
                     }
                     catch
                     {
@@ -492,7 +489,6 @@ namespace JalriZo.iCalendar
 
         static DateTimeCollection GenerateYearlyRecurrenceDates(Recurrence recurrence, int maxDatesToGenerate, DateTime startDate)
         {
-            DateTimeFormatInfo dateInfo=CultureInfo.CurrentUICulture.DateTimeFormat;
             DateTimeCollection dates = new DateTimeCollection();
             int monthNumber = startDate.Month;
             int hours = 0;
@@ -507,9 +503,9 @@ namespace JalriZo.iCalendar
                 minutes = startDate.Minute;
 
                 if (recurrence.ByHours != null)
-                    hours = Convert.ToInt32(recurrence.ByHours[0]);
+                    hours = recurrence.ByHours[0];
                 if (recurrence.ByMinutes != null)
-                    minutes = Convert.ToInt32(recurrence.ByMinutes[0]);
+                    minutes = recurrence.ByMinutes[0];
 
                 if (recurrence.ByDays != null)
                     dayPosition = recurrence.ByDays.ToString();
@@ -576,7 +572,6 @@ namespace JalriZo.iCalendar
 
         static DateTimeCollection GenerateMonthlyRecurrenceDates(Recurrence recurrence, int maxDatesToGenerate, DateTime startDate)
         {
-            DateTimeFormatInfo dateInfo = CultureInfo.CurrentUICulture.DateTimeFormat;
             DateTimeCollection dates = new DateTimeCollection();
             int hours = 0;
             int minutes = 0;
@@ -590,9 +585,9 @@ namespace JalriZo.iCalendar
                 minutes = startDate.Minute;
 
                 if (recurrence.ByHours != null)
-                    hours = Convert.ToInt32(recurrence.ByHours[0]);
+                    hours = recurrence.ByHours[0];
                 if (recurrence.ByMinutes != null)
-                    minutes = Convert.ToInt32(recurrence.ByMinutes[0]);
+                    minutes = recurrence.ByMinutes[0];
 
                 if (recurrence.ByDays != null)
                     dayPosition = recurrence.ByDays.ToString();
@@ -669,17 +664,12 @@ namespace JalriZo.iCalendar
                 minutes = startDate.Minute;
 
                 if (recurrence.ByHours != null)
-                    hours = Convert.ToInt32(recurrence.ByHours[0]);
+                    hours = recurrence.ByHours[0];
                 if (recurrence.ByMinutes != null)
-                    minutes = Convert.ToInt32(recurrence.ByMinutes[0]);
+                    minutes = recurrence.ByMinutes[0];
 
                 if (recurrence.ByDays != null)
                     dayPosition = recurrence.ByDays.ToString();
-
-                if (recurrence.ByWeekNumbers != null)
-                {
-                    string sWeekNumber = recurrence.ByWeekNumbers.ToString();
-                }
 
                 if (recurrence.Count > 0)
                 {
@@ -937,9 +927,9 @@ namespace JalriZo.iCalendar
                 minutes = startDate.Minute;
 
                 if (recurrence.ByHours != null)
-                    hours = Convert.ToInt32(recurrence.ByHours[0]);
+                    hours = recurrence.ByHours[0];
                 if (recurrence.ByMinutes != null)
-                    minutes = Convert.ToInt32(recurrence.ByMinutes[0]);
+                    minutes = recurrence.ByMinutes[0];
 
                 if (recurrence.ByDays != null)
                     references = recurrence.ByDays.ToString();
@@ -1033,9 +1023,9 @@ namespace JalriZo.iCalendar
                 seconds = startDate.Second;
 
                 if (recurrence.ByMinutes != null)
-                    minutes = Convert.ToInt32(recurrence.ByMinutes[0]);
+                    minutes = recurrence.ByMinutes[0];
                 if (recurrence.BySeconds != null)
-                    seconds = Convert.ToInt32(recurrence.BySeconds[0]);
+                    seconds = recurrence.BySeconds[0];
 
                 if (recurrence.ByDays != null)
                     references = recurrence.ByDays.ToString();
@@ -1127,7 +1117,7 @@ namespace JalriZo.iCalendar
                 seconds = startDate.Second;
 
                 if (recurrence.BySeconds != null)
-                    seconds = Convert.ToInt32(recurrence.BySeconds[0]);
+                    seconds = recurrence.BySeconds[0];
 
                 if (recurrence.ByDays != null)
                     references = recurrence.ByDays.ToString();
@@ -1302,16 +1292,11 @@ namespace JalriZo.iCalendar
 
         public static DayOfWeek GetFirstDayOfWeek(CultureInfo culture)
         {
-            CultureInfo currentCulture = culture;
-            System.Globalization.Calendar cal = currentCulture.Calendar;
-            CalendarWeekRule rule = currentCulture.DateTimeFormat.CalendarWeekRule;
-            DayOfWeek firstDay = currentCulture.DateTimeFormat.FirstDayOfWeek;
-            return firstDay;
+            return culture.DateTimeFormat.FirstDayOfWeek;
         }
 
         internal static DateTime GetFirstDateOfWeek(int year, int weekNumber)
         {
-            DateTimeFormatInfo dateInfo = CultureInfo.CurrentUICulture.DateTimeFormat;
             DateTime result = DateTime.MinValue;
 
             if (weekNumber < 1 || weekNumber > 53)
