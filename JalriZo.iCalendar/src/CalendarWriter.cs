@@ -28,10 +28,8 @@ using System.IO;
 		}
 		
 		private void WriteCalendar(Calendar calendar, string output, OutputType type) {
-			StreamWriter writer = null;
-
 			FileStream fs = new FileStream(output, FileMode.CreateNew);
-			writer = new StreamWriter(fs);
+			StreamWriter writer = new StreamWriter(fs);
 
 			switch(type) {
 				case OutputType.Text:

@@ -251,8 +251,7 @@ namespace JalriZo.iCalendar.Components
 			
 
 
-			VTimeZone t = new VTimeZone(props, coll);
-			return t;
+			return new VTimeZone(props, coll);
 		}
 		#endregion
 	}
