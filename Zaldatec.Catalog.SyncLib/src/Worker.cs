@@ -813,12 +813,12 @@ namespace Zaldatec.Catalog.SyncLib
 
         private static void ProcessCalendarRemoveAndReplace(Calendar cal, SyncSettings settings)
         {
-            new CalendarStuff(settings).ProcessCalendarRemoveAndReplace(cal);
+            new CalendarFilter(settings).ProcessCalendarRemoveAndReplace(cal);
         }
 
         private static int RemoveExcludedvCards(vCards AllvCards, SyncSettings settings)
         {
-            return new CalendarStuff(settings).RemoveExcludedvCards(AllvCards);
+            return new CalendarFilter(settings).RemoveExcludedvCards(AllvCards);
         }
 
         #region Timer

@@ -37,7 +37,7 @@ namespace Zaldatec.Catalog.SyncLib
             }
             else
             {
-                CalendarStuff cs = new CalendarStuff(settings);
+                CalendarFilter filter = new CalendarFilter(settings);
 
                 audit.WriteLine("Creating provider object...");
                 ProviderBase p = providerFactory.Create(settings, audit);
@@ -59,7 +59,7 @@ namespace Zaldatec.Catalog.SyncLib
                 vCards vcards = p.GetAllCatalogItems();
                 audit.WriteLine(string.Format("Found {0} users in total.", vcards.Count));
 
-                int excludedCount = cs.RemoveExcludedvCards(vcards);
+                int excludedCount = filter.RemoveExcludedvCards(vcards);
                 audit.WriteLine(string.Format("{0} users were excluded. New total is {1}.", excludedCount, vcards.Count));
 
                 audit.WriteLine("Picking maximum 10 users...");
@@ -110,7 +110,7 @@ namespace Zaldatec.Catalog.SyncLib
                     Calendar c = p.GetCalendar(card, DateTime.Now.AddDays(-1), DateTime.Now.AddDays(settings._weeksAhead * 7));
                     if (c != null)
                     {
-                        cs.ProcessCalendarRemoveAndReplace(c);
+                        filter.ProcessCalendarRemoveAndReplace(c);
 
 
                         audit.WriteLine(string.Format("Converting {0} components to ICalendar...", c.Components.Count));

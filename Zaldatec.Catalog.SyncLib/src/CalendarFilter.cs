@@ -11,13 +11,13 @@ namespace Zaldatec.Catalog.SyncLib
     /// <summary>
     /// Applies a profile's excluded names, filters and replacements to the contacts and iCalendar calendars of the legacy providers.
     /// </summary>
-    public class CalendarStuff
+    public class CalendarFilter
     {
         private const string BusyStatusProperty = "X-CARROT-BUSYSTATUS";
 
         private readonly SyncSettings _settings;
 
-        public CalendarStuff(SyncSettings settings)
+        public CalendarFilter(SyncSettings settings)
         {
             _settings = settings;
         }
