@@ -124,7 +124,7 @@ namespace Zaldatec.Catalog.SyncLib
                 var vCard = pair.Item1;
                 var calendar = pair.Item2;
 
-                var converter = new ZsoftComponentToCalendarDataConverter();
+                var converter = new JalriZoComponentToCalendarDataConverter();
 
                 var calendarData = calendar
                     .Components
@@ -258,7 +258,7 @@ namespace Zaldatec.Catalog.SyncLib
             }
         }
 
-        private class ZsoftComponentToCalendarDataConverter
+        private class JalriZoComponentToCalendarDataConverter
         {
             public CalendarData Convert(Component component)
             {
