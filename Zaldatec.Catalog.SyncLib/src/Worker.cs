@@ -309,9 +309,6 @@ namespace Zaldatec.Catalog.SyncLib
             SyncSettings settings = ws.Settings;
             URISubscriptions<SubscriptionUri> subscriptionList = ws.subscriptionList;
 
-            DateTime startSyncTime = DateTime.Now;
-            StringBuilder elapsedTimeInfo = new StringBuilder();
-
             if (isBusy)
             {
                 this._logger.Log(String.Format("Busy. Delaying start of contact data export. ({0})", DateTime.Now), EventLogEntryType.Information, false);
@@ -380,9 +377,6 @@ namespace Zaldatec.Catalog.SyncLib
         {
             SyncSettings settings = ws.Settings;
             URISubscriptions<SubscriptionUri> subscriptionList = ws.subscriptionList;
-
-            DateTime startSyncTime = DateTime.Now;
-            StringBuilder elapsedTimeInfo = new StringBuilder();
 
             if (isBusy)
             {
@@ -485,9 +479,6 @@ namespace Zaldatec.Catalog.SyncLib
         {
             SyncSettings settings = ws.Settings;
             URISubscriptions<SubscriptionUri> subscriptionList = ws.subscriptionList;
-
-            DateTime startSyncTime = DateTime.Now;
-            StringBuilder elapsedTimeInfo = new StringBuilder();
 
             if (isBusy)
             {
@@ -909,10 +900,7 @@ namespace Zaldatec.Catalog.SyncLib
 
         private static TimeSpan CalculateElapsedTime(DateTime beforeStart)
         {
-            TimeSpan elapsedTime;
-            elapsedTime = DateTime.Now.Subtract(beforeStart);
-
-            return elapsedTime;
+            return DateTime.Now.Subtract(beforeStart);
         }
 
         #region Subscriptions

@@ -46,7 +46,7 @@ namespace Zaldatec.Catalog.SyncLib
                     audit.WriteLine("Provider and connection properties: " + p.GetLogValues());
                 }
                 audit.WriteLine(string.Format("-{0} created...", p.GetType().ToString()));
-                string rootOrgUnit = (settings.LoadExchangeSettings()._organizationUnit);
+                string rootOrgUnit = settings.LoadExchangeSettings()._organizationUnit;
                 if (rootOrgUnit != "" && settings.IsExchangeProviderType())
                 {
                     audit.WriteLine(string.Format("Getting users in: {0}", rootOrgUnit));
