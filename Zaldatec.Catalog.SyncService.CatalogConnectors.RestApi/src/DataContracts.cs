@@ -1,28 +1,7 @@
 namespace Zaldatec.Catalog.SyncService.CatalogConnectors.RestApi 
 {
 	using System;
-
-	class DataContractAttribute : Attribute
-	{
-		#region Constructors
-
-		public DataContractAttribute()
-		{
-		}
-
-		#endregion
-	}
-
-	class DataMemberAttribute : Attribute
-	{
-		#region Constructors
-
-		public DataMemberAttribute()
-		{
-		}
-
-		#endregion
-	}
+	using System.Runtime.Serialization;
 
 	[DataContract]
 	class ResponseData
