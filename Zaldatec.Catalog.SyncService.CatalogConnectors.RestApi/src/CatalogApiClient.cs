@@ -45,8 +45,7 @@ namespace Zaldatec.Catalog.SyncService.CatalogConnectors.RestApi
 			var request = new RestSharp.RestRequest();
 			request.RequestFormat = RestSharp.DataFormat.Json;
 			request.Method = RestSharp.Method.POST;
-			var refTok = refreshToken;
-			request.AddBody(refTok);
+			request.AddBody(refreshToken);
 
 			var response = client.Execute(request);
 			this.ValidateResponse(response);
@@ -187,7 +186,7 @@ namespace Zaldatec.Catalog.SyncService.CatalogConnectors.RestApi
 
 			if (string.IsNullOrEmpty(response.Data.Result))
 			{
-				throw new RestApiConnectorException("Failed to upload contacts: " + (response.Data?.ToString() != null ? response.Data.Message : ""));
+				throw new RestApiConnectorException("Failed to upload contacts: " + response.Data.Message);
 			}
 
 			return response.Data.Result;
@@ -208,7 +207,7 @@ namespace Zaldatec.Catalog.SyncService.CatalogConnectors.RestApi
 
 			if (string.IsNullOrEmpty(response.Data.Result))
 			{
-				throw new RestApiConnectorException("Failed to upload calendars: " + (response.Data?.ToString() != null ? response.Data.Message : ""));
+				throw new RestApiConnectorException("Failed to upload calendars: " + response.Data.Message);
 			}
 
 			return response.Data.Result;
