@@ -113,24 +113,24 @@ namespace Zaldatec.Catalog.SyncService.SyncWorkers
 
         private void WorkerThreadAction(object state)
         {
-            var conv = state as WorkerThreadState;
+            var threadState = state as WorkerThreadState;
 
             try
             {
-                if (conv == null)
+                if (threadState == null)
                 {
                     throw new ArgumentException("invalid argument");
                 }
 
-                var action = conv.Action;
+                var action = threadState.Action;
 
                 Thread.CurrentThread.Priority = ThreadPriority.BelowNormal;
 
                 var thread = Thread.CurrentThread;
 
                 Action threadAbortAction = () => { thread.Abort(); };
-                conv.ThreadAbortAction = threadAbortAction;
-                conv.RegisterThreadAbort(threadAbortAction);
+                threadState.ThreadAbortAction = threadAbortAction;
+                threadState.RegisterThreadAbort(threadAbortAction);
 
                 action();
             }
@@ -159,12 +159,12 @@ namespace Zaldatec.Catalog.SyncService.SyncWorkers
             }
             finally
             {
-                if (conv.WaitHandle != null)
+                if (threadState.WaitHandle != null)
                 {
-                    conv.WaitHandle.Set();
+                    threadState.WaitHandle.Set();
                 }
 
-                WorkerThreadFinishedCallback(conv);
+                WorkerThreadFinishedCallback(threadState);
             }
         }
 

@@ -33,9 +33,9 @@ namespace Zaldatec.Catalog.SyncService.SyncWorkers.CatalogConnectors
             catalogConnector.SendCalendarDataChanges(contact, data);
         }
 
-        public IAsyncTask<bool> SendContactsAsync(IEnumerable<TContactType> contacts1)
+        public IAsyncTask<bool> SendContactsAsync(IEnumerable<TContactType> contacts)
         {
-            var list = new List<TContactType>(contacts1);
+            var list = new List<TContactType>(contacts);
 
             logger.LogInfo(string.Format("Sending {0} contacts: ", list.Count)
                 + StringFormatHelpers.GetCsvString(list.Select(c => getContactId(c))), true);
