@@ -25,8 +25,6 @@ namespace Zaldatec.Catalog.SyncService.SyncWorkers.CatalogConnectors
 
         public IAsyncTask<bool> SendContactsAsync(IEnumerable<vCard> contacts)
         {
-            Statics.GetLogger();
-
             var convertedContacts = contacts.Select(contactConverter.Convert);
             var contactsCollection = convertedContacts as IList<TContactType> ?? convertedContacts.ToList();
             return catalogConnector.SendContactsAsync(contactsCollection).ContinueWith(result =>

@@ -54,14 +54,14 @@ namespace Zaldatec.Catalog.SyncService.SyncWorkers.CatalogConnectors
             var restApiConnector = restApiConnectorFactory.Create(restApiConnectorSettings);
             var contactConverter = new VCardToRestApiContactConverter();
             Func<vCard, string, string> getFieldKey = (c, key) => c.Values.Keys.Single(x => String.Compare(x, key, StringComparison.OrdinalIgnoreCase) == 0);
-            var iCalendarItemConverter = new CalendarItemTypeToRestApiCalendarItemConverter(
+            var calendarItemConverter = new CalendarItemTypeToRestApiCalendarItemConverter(
                 c => (string)c.Values[getFieldKey(c, exchangeSettings.ExternalContactIdAdField)]);
 
             ICatalogConnector<vCard, CalendarItemType> connector =
                 new GenericCatalogConnector<SyncService.CatalogConnectors.RestApi.ContactData, CalendarData>(
                     restApiConnector,
                     contactConverter,
-                    iCalendarItemConverter);
+                    calendarItemConverter);
 
             if (verboseInfo)
                 connector = new InformativeCatalogConnector<vCard, CalendarItemType>(connector, logger,

@@ -127,7 +127,7 @@ namespace Zaldatec.Catalog.SyncService.SyncWorkers.Exchange
                 var contactsForSync = new List<vCard>(contacts.Where(c => knownContacts.Find(
                     kc => Equals(kc.UniqueIdentifier, c.UniqueIdentifier)) != null));
 
-                var newSyncState = new SubscriptionListSynced();
+                var newSubscriptions = new SubscriptionListSynced();
 
                 if (settings.SyncContactsOnly)
                 {
@@ -151,7 +151,7 @@ namespace Zaldatec.Catalog.SyncService.SyncWorkers.Exchange
                     ProcessSubscriptions(subscriptions);
 
                     // Subscribe to new contacts
-                    newSyncState = ProcessNewContacts(freshContacts);
+                    newSubscriptions = ProcessNewContacts(freshContacts);
                 }
 
 
@@ -159,7 +159,7 @@ namespace Zaldatec.Catalog.SyncService.SyncWorkers.Exchange
                 while (!dispatcher.WaitAll(TimeSpan.FromSeconds(30)))
                     CheckStopSync(false);
 
-                return new Exchange2010SyncState(subscriptions.Concat(newSyncState.GetSubscriptions()));
+                return new Exchange2010SyncState(subscriptions.Concat(newSubscriptions.GetSubscriptions()));
             });
         }
 
@@ -232,10 +232,10 @@ namespace Zaldatec.Catalog.SyncService.SyncWorkers.Exchange
             if (changes.Count == 0)
                 return;
 
-            if (new Func<bool>(() => changes.GetCreatedItems(new DataSources.NoConverter())
+            if (changes.GetCreatedItems(new DataSources.NoConverter())
                 .Concat(changes.GetChangedItems(new DataSources.NoConverter()))
                 .Concat(changes.GetDeletedItems(new DataSources.NoConverter()))
-                .Any(i => i.CalendarItemType1 == CalendarItemTypeType.RecurringMaster))())
+                .Any(i => i.CalendarItemType1 == CalendarItemTypeType.RecurringMaster))
             {
                 // recurring masters cannot be sent as changesets, so get all calendar data and send it fully
                 var actualCalendar = calendarSource.GetCalendar(contact);

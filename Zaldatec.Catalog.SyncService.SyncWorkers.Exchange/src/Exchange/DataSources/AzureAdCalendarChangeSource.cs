@@ -24,7 +24,7 @@ namespace Zaldatec.Catalog.SyncService.SyncWorkers.Exchange.DataSources
 		public ICalendarDataContainer<CalendarItemType> GetCalendar(vCard contact)
 		{
 			return GetCalendarInternal(contact,
-				() => ((Exchange2010) provider)
+				() => provider
 					.GetCalendarItems(contact, DateTime.Today, DateTime.Today.AddDays(7*numberOfWeeksAhead)));
 		}
 
