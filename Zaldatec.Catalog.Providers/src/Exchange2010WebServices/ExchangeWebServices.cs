@@ -1,4 +1,6 @@
 using System;
+using System.Net;
+using System.Threading;
 using System.Web.Services;
 using System.Web.Services.Description;
 using System.Web.Services.Protocols;
@@ -25,6 +27,24 @@ namespace Zaldatec.Catalog.Providers.Exchange2010WebServices
         public ExchangeImpersonationType ExchangeImpersonation;
 
         public RequestServerVersion RequestServerVersionValue;
+
+        // A sync stopped by Thread.Abort while it waits for a response would keep that request's connection, one of
+        // the few to the server, for good, and the other profiles' requests to the server would wait for it.
+        protected override WebResponse GetWebResponse(WebRequest request)
+        {
+            WebResponse response = null;
+            try
+            {
+                return response = base.GetWebResponse(request);
+            }
+            finally
+            {
+                if (response == null && (Thread.CurrentThread.ThreadState & ThreadState.AbortRequested) != 0)
+                {
+                    request.Abort();
+                }
+            }
+        }
 
         [SoapHeader("ExchangeImpersonation")]
         [SoapHeader("RequestServerVersionValue")]
