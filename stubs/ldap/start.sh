@@ -8,7 +8,8 @@ url=ldap://127.0.0.1:10389/
 run="${TMPDIR:-/tmp}/zaldatec-ldap-$(id -u)"
 answers() { ldapsearch -x -H "$url" -b "" -s base defaultNamingContext >/dev/null 2>&1; }
 answers && exit 0
-[ -f "$run/slapd.pid" ] && kill "$(cat "$run/slapd.pid")" 2>/dev/null && sleep 1
+# a pid file left from an earlier boot may name another process by now: only a slapd is stopped
+pid="$(cat "$run/slapd.pid" 2>/dev/null)" && [ "$(cat "/proc/$pid/comm" 2>/dev/null)" = slapd ] && kill "$pid" && sleep 1
 rm -rf "$run" && mkdir -p "$run/db"
 cp "$here/slapd.conf" "$here/zaldatec-ad.schema" "$here/rootdse.ldif" "$run/"
 cd "$run"
