@@ -32,17 +32,14 @@ namespace Zaldatec.Catalog.Providers.Exchange2010WebServices
         // the few to the server, for good, and the other profiles' requests to the server would wait for it.
         protected override WebResponse GetWebResponse(WebRequest request)
         {
-            WebResponse response = null;
             try
             {
-                return response = base.GetWebResponse(request);
+                return base.GetWebResponse(request);
             }
-            finally
+            catch (Exception) when ((Thread.CurrentThread.ThreadState & ThreadState.AbortRequested) != 0)
             {
-                if (response == null && (Thread.CurrentThread.ThreadState & ThreadState.AbortRequested) != 0)
-                {
-                    request.Abort();
-                }
+                request.Abort();
+                throw;
             }
         }
 
