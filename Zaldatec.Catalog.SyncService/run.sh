@@ -20,8 +20,8 @@ if [ ! -f "$cert/dataSyncCert.pfx" ]; then
   openssl req -x509 -newkey rsa:2048 -nodes -days 30 -subj /CN=127.0.0.1 -keyout "$cert/key.pem" -out "$cert/cert.pem" 2>/dev/null
   openssl pkcs12 -export -in "$cert/cert.pem" -inkey "$cert/key.pem" -out "$cert/dataSyncCert.pfx" \
     -passout pass:CERTIFICATE_PASSWORD_PLACEHOLDER -certpbe PBE-SHA1-3DES -keypbe PBE-SHA1-3DES -macalg sha1
-  cp "$cert/cert.pem" ~/.config/.mono/new-certs/Trust/"$(openssl x509 -hash -noout -in "$cert/cert.pem")".0
 fi
+cp "$cert/cert.pem" ~/.config/.mono/new-certs/Trust/"$(openssl x509 -hash -noout -in "$cert/cert.pem")".0
 python3 "$root/stubs/azure/server.py" --port 18443 --cert "$cert/cert.pem" --key "$cert/key.pem" --data "$root/stubs/azure/users.json" &
 if [ $# -gt 0 ]; then
   { echo '<profile><section name="Profiles">'

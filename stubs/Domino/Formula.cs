@@ -122,7 +122,7 @@ namespace Domino
             switch (name.ToLowerInvariant())
             {
                 case "@text":
-                    return d => args[0](d).Select(v => (object)NotesItem.Format(v)).ToList();
+                    return d => args[0](d).Select(v => (object)(v is DateTime ? ((DateTime)v).ToString("dd.MM.yyyy HH:mm:ss", CultureInfo.InvariantCulture) : NotesItem.Format(v))).ToList();
                 case "@replacesubstring":
                     return d =>
                     {
