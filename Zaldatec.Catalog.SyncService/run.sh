@@ -16,11 +16,12 @@ python3 "$root/stubs/ews/server.py" --port 18081 --data "$root/stubs/ews/mailbox
 python3 "$root/stubs/webdav/server.py" --port 18082 --data "$root/stubs/webdav/mailboxes.json" &
 cert=$out/cert
 if [ ! -f "$cert/dataSyncCert.pfx" ]; then
-  mkdir -p "$cert" ~/.config/.mono/new-certs/Trust
+  mkdir -p "$cert"
   openssl req -x509 -newkey rsa:2048 -nodes -days 30 -subj /CN=127.0.0.1 -keyout "$cert/key.pem" -out "$cert/cert.pem" 2>/dev/null
   openssl pkcs12 -export -in "$cert/cert.pem" -inkey "$cert/key.pem" -out "$cert/dataSyncCert.pfx" \
     -passout pass:CERTIFICATE_PASSWORD_PLACEHOLDER -certpbe PBE-SHA1-3DES -keypbe PBE-SHA1-3DES -macalg sha1
 fi
+mkdir -p ~/.config/.mono/new-certs/Trust
 cp "$cert/cert.pem" ~/.config/.mono/new-certs/Trust/"$(openssl x509 -hash -noout -in "$cert/cert.pem")".0
 python3 "$root/stubs/azure/server.py" --port 18443 --cert "$cert/cert.pem" --key "$cert/key.pem" --data "$root/stubs/azure/users.json" &
 if [ $# -gt 0 ]; then
